@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public class SettingsResolutionPopulator : MonoBehaviour
+{
+	/// <summary>
+	/// Both dictionaries are keyed by aspect ratio index and hold parallel lists of names and
+	/// resolutions.
+	/// </summary>
+	private Dictionary<int, List<string>> aspectRatioToResolutionNames = new Dictionary<int, List<string>>();
+	private Dictionary<int, List<Resolution>> aspectRatioToResolution = new Dictionary<int, List<Resolution>>();
+	private PersistedSettings persistedSettings;
+
+	/// <summary>
+	/// For an unknown aspect ratio or resolution index, returns the current window size instead of
+	/// throwing.
+	/// </summary>
+	public Resolution GetResolution(int aspectRatioIndex, int resolutionIndex)
+	{
+		try
+		{
+			return aspectRatioToResolution[aspectRatioIndex][resolutionIndex];
+		}
+		catch (KeyNotFoundException e)
+		{
+			Debug.LogWarning("Couldn't find aspect ratio with index " + aspectRatioIndex);
+			return new Resolution()
+			{
+				width = Screen.width,
+				height = Screen.height
+			};
+		}
+		catch (System.ArgumentOutOfRangeException e)
+		{
+			Debug.LogWarning("Couldn't find resolution with index " + aspectRatioIndex);
+			return new Resolution()
+			{
+				width = Screen.width,
+				height = Screen.height
+			};
+		}
+	}
+
+	/// <summary>
+	/// Returns the position of the first list holding the current screen resolution, or 0 if no
+	/// list has it.
+	/// </summary>
+	public int GetCurrentAspectRatioIndex()
+	{
+		int index = 0;
+		foreach (List<Resolution> list in aspectRatioToResolution.Values)
+		{
+			foreach (Resolution res in list)
+			{
+				if (res.width == Screen.currentResolution.width && res.height == Screen.currentResolution.height)
+				{
+					return index;
+				}
+			}
+			index++;
+		}
+		Debug.LogWarning("Couldn't find current resolution " + Screen.width + " x " + Screen.height + " (and thus aspect ratio) from the list of resolutions");
+		return 0;
+	}
+	
+	/// <summary>
+	/// Counts across all lists as one flat sequence. With lists of 3 and 2, a match on the second
+	/// entry of the second list gives 4. With no match it returns the total count minus one, which
+	/// is -1 when there are no lists.
+	/// </summary>
+	public int GetCurrentResolutionIndex()
+	{
+		int index = 0;
+		foreach (List<Resolution> list in aspectRatioToResolution.Values)
+		{
+			foreach (Resolution res in list)
+			{
+				if (res.width == Screen.currentResolution.width && res.height == Screen.currentResolution.height)
+				{
+					return index;
+				}
+				index++;
+			}
+		}
+		Debug.LogWarning("Couldn't find current resolution " + Screen.width + " x " + Screen.height + " from the list of resolutions");
+		return index-1;
+	}
+
+	private bool CloseEnough(float a, float b)
+	{
+		return Mathf.Abs(a - b) <= 0.001f;
+	}
+
+	/// <summary>
+	/// An index past the known aspect ratios falls back to list 0.
+	/// </summary>
+	public void SetResolutionList(int aspectRatioIndex)
+	{
+		if (aspectRatioIndex >= aspectRatioToResolutionNames.Keys.Count)
+		{
+			aspectRatioIndex = 0;
+		}
+		persistedSettings.SetEnumeratedContent(PersistedSettings.Setting.RESOLUTION, aspectRatioToResolutionNames[aspectRatioIndex]);
+	}
+}

@@ -1,0 +1,9 @@
+using IceEngine;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class SteamLucky : MonoBehaviour{
+}

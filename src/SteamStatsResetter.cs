@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Update has an empty body.
+/// </summary>
+public class SteamStatsResetter : MonoBehaviour
+{
+    void Update()
+    {
+    }
+}

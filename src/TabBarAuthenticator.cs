@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class TabBarAuthenticator : MonoBehaviour
+{
+    void Start ()
+    {
+        Authenticator.Instance.RunWhenConnected(delegate()
+        {
+            // Unity's overloaded equality detects a destroyed component if the callback runs after
+            // this object is gone.
+            if (this == null)
+                return;
+
+            GetComponent<TabBar>().ActivateTab(RuntimeConfiguration.Instance.tabToBeActivated);
+        });
+    }
+}
