@@ -1,5 +1,5 @@
 using BestHTTP;
-using NorvaDex;
+using IceEngine;
 using SimpleJSON;
 using System;
 using System.Collections;

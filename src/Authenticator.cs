@@ -1,4 +1,4 @@
-using NorvaDex;
+using IceEngine;
 using System.Collections;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using NorvaDex;
+using IceEngine;
 using UnityEngine;
 
 /// <summary>
@@ -26,7 +26,7 @@ public class FacebookButton : MonoBehaviour {
 
     public void OnConnectFacebook()
     {
-        NorvaDex.SoundManager.Instance.PlayMenuSound(PoolSounds.Menu_Button_Click);
+        IceEngine.SoundManager.Instance.PlayMenuSound(PoolSounds.Menu_Button_Click);
         ScreenManager.Instance.PushPopup("PopupFacebookConnection", "Connecting to Facebook", string.Empty, string.Empty);
     }
 }

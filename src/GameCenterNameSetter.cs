@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using NorvaDex;
+using IceEngine;
 
 /// <summary>
 /// This behaviour has no members.

@@ -305,7 +305,7 @@ public class GameClientV3 : IGameClient {
 		}
 
 		gameState.OnBreakOver += () => {
-			if (ruleMachine.state == RuleMachine.State.BeforeGame) {
+			if (ruleMachine.state == RuleMachine.State.Break) {
 				ruleMachine.state = RuleMachine.State.ColorUndecided;
 			}
 		};

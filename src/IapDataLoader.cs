@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using NorvaDex;
+using IceEngine;
 using Reign;
 
 /// <summary>

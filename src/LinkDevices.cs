@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using NorvaDex;
+using IceEngine;
 
 /// <summary>
 /// Dialog that creates or enters a code to link this account with another device.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using NorvaDex;
+using IceEngine;
 
 /// <summary>
 /// Before the game starts, a canceled match makes the scene restart to find another; the check is

@@ -1,5 +1,5 @@
 using UnityEngine;
-using NorvaDex;
+using IceEngine;
 
 public class OfflineStarter : MonoBehaviour
 {

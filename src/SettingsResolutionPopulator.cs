@@ -13,6 +13,38 @@ public class SettingsResolutionPopulator : MonoBehaviour
 	private PersistedSettings persistedSettings;
 
 	/// <summary>
+	/// Groups the screen's resolutions by aspect ratio, and names both for the settings lists.
+	/// </summary>
+	void Awake()
+	{
+		persistedSettings = GetComponent<PersistedSettings>();
+		List<float> ratios = new List<float>();
+		List<string> ratioNames = new List<string>();
+		foreach (Resolution res in Screen.resolutions)
+		{
+			float ratio = (float)res.width / res.height;
+			int index = ratios.FindIndex(r => CloseEnough(r, ratio));
+			if (index < 0)
+			{
+				index = ratios.Count;
+				ratios.Add(ratio);
+				int gcd = Gcd(res.width, res.height);
+				ratioNames.Add(res.width / gcd + ":" + res.height / gcd);
+				aspectRatioToResolutionNames[index] = new List<string>();
+				aspectRatioToResolution[index] = new List<Resolution>();
+			}
+			aspectRatioToResolutionNames[index].Add(res.width + " x " + res.height);
+			aspectRatioToResolution[index].Add(res);
+		}
+		persistedSettings.SetEnumeratedContent(PersistedSettings.Setting.ASPECT_RATIO, ratioNames);
+	}
+
+	private static int Gcd(int a, int b)
+	{
+		return b == 0 ? a : Gcd(b, a % b);
+	}
+
+	/// <summary>
 	/// For an unknown aspect ratio or resolution index, returns the current window size instead of
 	/// throwing.
 	/// </summary>

@@ -56,6 +56,14 @@ public class VersusScene : GameScreen {
 		return serv.serverSettings.CoinAssistanceWaitingTime;
 	}
 	
+	/// <summary>
+	/// Starts an ordinary match at the chosen location.
+	/// </summary>
+	public void OnPlay(int location) {
+		RuntimeConfiguration.Instance.NextMatchLocation(location);
+		ScreenManager.Instance.PushScene("IngameScene");
+	}
+	
 	public override void AnimateExit() {
 		base.AnimateExit();
 		gameState.ExitScene();

@@ -57,9 +57,9 @@ public class WELTADORTimeout : MonoBehaviour {
         record.RecordingFinished = true;
         record.ServerAccepted = true;
         record.outcome.Timeout = true;
-        // In a normal turn the ball goes back to its start point; otherwise any free spot on the
+        // On the break the ball goes back to its start point; otherwise any free spot on the
         // table is used.
-        if (ruleMachine.state == RuleMachine.State.NormalTurn)
+        if (ruleMachine.state == RuleMachine.State.Break)
             record.outcome.nextCueBallPos = ruleMachine.cueBallStartingPos.position;
         else
             record.outcome.nextCueBallPos = ruleMachine.GetFreePositionFromTable();

@@ -1,0 +1,46 @@
+using UnityEngine;
+
+/// <summary>
+/// The host's command line: which PlayerPrefs file keeps this player's data, the game server's address
+/// (stored as the CloudHost pref the game reads), pacing and the developer's debug keys.
+/// </summary>
+public class HostOptions
+{
+    public const string Usage = "usage: Host [--prefs FILE] [--server URL (default http://127.0.0.1:5080)] [--unpaced] [--debug-keys]";
+
+    public string PrefsFile = "player.prefs";
+    public string Server = "http://127.0.0.1:5080";
+    public bool Unpaced;
+    public bool DebugKeys;
+
+    public static HostOptions Parse(string[] args)
+    {
+        var options = new HostOptions();
+        for (int i = 0; i < args.Length; i++)
+        {
+            string value = i + 1 < args.Length ? args[i + 1] : null;
+            switch (args[i])
+            {
+                case "--unpaced": options.Unpaced = true; continue;
+                case "--debug-keys": options.DebugKeys = true; continue;
+            }
+            if (value == null)
+                return null;
+            switch (args[i++])
+            {
+                case "--prefs": options.PrefsFile = value; break;
+                case "--server": options.Server = value; break;
+                default: return null;
+            }
+        }
+        return options;
+    }
+
+    public void Apply()
+    {
+        Engine.Reset();
+        PlayerPrefs.UseFile(PrefsFile);
+        PlayerPrefs.SetString("CloudHost", Server);
+        RuntimeConfiguration.debugKeysEnabled = DebugKeys;
+    }
+}

@@ -1,0 +1,65 @@
+using IceEngine;
+using UnityEngine;
+
+/// <summary>
+/// What the game's scene and prefab files would hold: the persistent root object and each screen or
+/// popup the game asks for by name, built in code when ScreenManager loads it.
+/// </summary>
+public static class Scenes
+{
+    public static void Register()
+    {
+        Resources.RegisterPrefab("SplashScene", Splash);
+        Resources.RegisterPrefab("MainMenuScene", MainMenu);
+        Resources.RegisterPrefab("OfflineScene", Offline);
+        Resources.RegisterPrefab("IngameScene", MatchScreen.Build);
+        MatchScreen.DefineLayers();
+        Popups.Register();
+    }
+
+    /// <summary>
+    /// The first scene's persistent object, the one ScreenManager.Instance.gameObject is.
+    /// </summary>
+    public static GameObject CreateRoot()
+    {
+        var root = new GameObject("Root");
+        root.AddComponent<TranslateLoader>();
+        root.AddComponent<ScreenManager>();
+        root.AddComponent<SoundManager>();
+        root.AddComponent<SoundLoader>();
+        root.AddComponent<PersistedSettings>();
+        root.AddComponent<AuthenticatedHTTPs>();
+        root.AddComponent<WELTADORServer>();
+        root.AddComponent<AutoAuthenticator>();
+        root.AddComponent<IAPLoadingStarter>();
+        root.AddComponent<Game>();
+        root.AddComponent<ResolutionChanger>();
+        root.AddComponent<SteamChallengeListener>();
+        return root;
+    }
+
+    static GameObject Splash()
+    {
+        var go = new GameObject("SplashScene");
+        go.AddComponent<SplashScene>();
+        Build.Clip(go, "Splash", 2f, (2f, "AnimationOver"));
+        return go;
+    }
+
+    static GameObject Offline()
+    {
+        var go = new GameObject("OfflineScene");
+        go.AddComponent<OfflineScene>().gameStateFromEditor = go.AddComponent<GameState>();
+        Build.Child<OfflineStarter>(go, "Buttons");
+        return go;
+    }
+
+    static GameObject MainMenu()
+    {
+        var go = new GameObject("MainMenuScene");
+        go.AddComponent<GameState>();
+        go.AddComponent<MainMenuScene>();
+        go.AddComponent<AnalyticsSceneLoaded>();
+        return go;
+    }
+}

@@ -1,0 +1,4 @@
+public class AccountLinkCodeDTO
+{
+    public string code;
+}

@@ -1,0 +1,22 @@
+public enum AnalyticsEvents
+{
+    SceneLoaded,
+    MatchSceneStarted,
+    MatchStarted,
+    MatchStateChangeBeforeStart,
+    MatchUnexpectedStateAfterSuccessfullyStarting,
+    MatchCanceledState,
+    MatchClientNeverFoundRoom,
+    MatchServerLostRoom,
+    MatchCouldntConnectWithinTimeout,
+    MatchReplayAccepted,
+    MatchReplayRejected,
+    MatchConnectionProblemShownAtLeastOnce,
+    MatchForfeitedAfterConnectionProblem,
+    MatchForfeitedAfterWaiting,
+    MatchEnded,
+    MatchEndedEightballPocketed,
+    MatchEndedForfeited,
+    MatchEndedForfeitAccepted,
+    MatchEndedGameClosed
+}

@@ -1,0 +1,5 @@
+public enum ChallengeType
+{
+    EarnRewardCredits,
+    FinishTournaments
+}

@@ -1,0 +1,5 @@
+public class ItemDTO
+{
+    public long id;
+    public string name;
+}

@@ -1,0 +1,4 @@
+public class OpponentInfoDTO
+{
+    public string OpponentNickname;
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public class TournamentDTO
+{
+    public long id;
+    public List<CreditDTO> participationFee;
+}

@@ -1,0 +1,6 @@
+public class UserInfoDTO
+{
+    public string userId;
+    public string Nickname;
+    public bool facebookConnected;
+}

@@ -1,0 +1,6 @@
+public enum VictoryState
+{
+    ServerWon,
+    ClientWon,
+    MatchCanceled
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Answer to claiming tournament winnings; state is a TournamentRegisterStatus.
+/// </summary>
+public class WinningsDTO
+{
+    public int state;
+    public List<CreditDTO> winnings;
+}
