@@ -1,13 +1,17 @@
+using System.Linq;
 using IceEngine;
+using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The console's picture of the screen: a line whenever the screen or popup on top changes, with a
-/// popup's title and content.
+/// The console's picture of the screen: a line whenever the screen or popup on top changes (with a
+/// popup's title and content), and on the match screen the rack, whose turn it is and the balls
+/// that drop, as the table would show them.
 /// </summary>
 public class Display
 {
     GameScreen shown;
+    GameState watched;
 
     public void Show()
     {
@@ -21,6 +25,35 @@ public class Display
         System.Console.WriteLine(popup == null
             ? "[screen] " + top.name
             : "[popup] " + top.name + ": " + Text(popup.title) + " | " + Text(popup.content));
+        if (top is IngameScene && IngameScene.gameState != watched)
+            Watch(IngameScene.gameState);
+    }
+
+    void Watch(GameState gameState)
+    {
+        watched = gameState;
+        var rules = Object.FindObjectOfType<RuleMachine>();
+        var replay = Object.FindObjectOfType<Replay>();
+        gameState.OnGameStarted += () => System.Console.WriteLine("[table] rack: " + Rack());
+        gameState.OnRealtimeStarted += () =>
+        {
+            TurnOutcome outcome = replay.current.outcome;
+            System.Console.WriteLine("[table] " + rules.GetPlayer(outcome.nextPlayerIndex).name + " to play"
+                + (rules.state == RuleMachine.State.ColorDecided ? " (" + rules.GetPlayer(outcome.nextPlayerIndex).type + ")" : "")
+                + (outcome.BallInHand ? ", ball in hand" : ""));
+        };
+        gameState.OnBallPocketedGraphics += ball => System.Console.WriteLine("[table] pocketed " + ball.physics.GetComponent<BallType>().number);
+    }
+
+    /// <summary>
+    /// The racked balls' numbers, row by row from the apex.
+    /// </summary>
+    static string Rack()
+    {
+        var rack = Object.FindObjectOfType<BallPlacementRandomizer>().GetComponentsInChildren<BallType>();
+        return string.Join(" | ", rack.GroupBy(b => (int)System.Math.Round(b.transform.position.x / (MatchScreen.BallRadius * 1.732f)))
+            .OrderBy(row => row.Key)
+            .Select(row => string.Join(" ", row.OrderBy(b => b.transform.position.y).Select(b => b.number))));
     }
 
     static string Text(Text text)

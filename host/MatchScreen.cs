@@ -48,7 +48,7 @@ public static class MatchScreen
         var storage = global::Build.Child<TurnRecordStorage>(root, "TurnRecordStorage");
 
         var balls = global::Build.Child(root, "Balls");
-        balls.AddComponent<BallMovementListener>().movementLimit = 0.05f;
+        balls.AddComponent<BallMovementListener>().movementLimit = 0.1f;
         balls.AddComponent<BallStats>();
         BallLink cue = Ball(balls, 0);
         var rack = global::Build.Child(balls, "Rack");
@@ -117,7 +117,7 @@ public static class MatchScreen
         physics.layer = number == 0 ? cueball : billiard;
         if (number == 0)
             physics.tag = "CueBall";
-        physics.AddComponent<Rigidbody2D>().drag = 0.3f;
+        physics.AddComponent<Rigidbody2D>();
         var collider = physics.AddComponent<CircleCollider2D>();
         collider.radius = BallRadius;
         collider.sharedMaterial = new PhysicsMaterial2D { bounciness = 0.9f };

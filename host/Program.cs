@@ -47,7 +47,10 @@ public static class Program
             if (commands.Waiting)
                 commands.Waited(frameStep);
             else if (lines.TryDequeue(out line))
+            {
                 commands.Execute(line);
+                display.Show();
+            }
             else if (inputClosed && !commands.QuitAsked)
                 commands.Execute("quit");
 
