@@ -12,6 +12,7 @@ public static class Scenes
         Resources.RegisterPrefab("SplashScene", Splash);
         Resources.RegisterPrefab("MainMenuScene", MainMenu);
         Resources.RegisterPrefab("OfflineScene", Offline);
+        Resources.RegisterPrefab("ShopScene", Shop);
         Resources.RegisterPrefab("IngameScene", MatchScreen.Build);
         MatchScreen.DefineLayers();
         Popups.Register();
@@ -51,6 +52,13 @@ public static class Scenes
         var go = new GameObject("OfflineScene");
         go.AddComponent<OfflineScene>().gameStateFromEditor = go.AddComponent<GameState>();
         Build.Child<OfflineStarter>(go, "Buttons");
+        return go;
+    }
+
+    static GameObject Shop()
+    {
+        var go = new GameObject("ShopScene");
+        go.AddComponent<ShopScene>().gameStateFromEditor = go.AddComponent<GameState>();
         return go;
     }
 

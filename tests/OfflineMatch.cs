@@ -66,9 +66,17 @@ public sealed class OfflineMatch : IDisposable
 
     public TurnOutcome Shoot(float angle, float strength)
     {
-        realtime = false;
         Game.Do(FormattableString.Invariant($"shot {angle} {strength}"));
-        Assert.True(Game.RunUntil(() => realtime || Game.Top is GameOverPopup, 120), "the turn never ended");
+        return NextTurn(120);
+    }
+
+    /// <summary>
+    /// Plays until the next turn starts or the game ends.
+    /// </summary>
+    public TurnOutcome NextTurn(float seconds)
+    {
+        realtime = false;
+        Assert.True(Game.RunUntil(() => realtime || Game.Top is GameOverPopup, seconds), "the turn never ended");
         return Outcome;
     }
 
