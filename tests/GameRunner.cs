@@ -32,6 +32,11 @@ public sealed class GameRunner : IDisposable
 
     public GameScreen Top { get { return ScreenManager.Instance.PeekScene(); } }
 
+    /// <summary>
+    /// Frames at real-time pace, for waits on HTTP answers.
+    /// </summary>
+    public bool Paced;
+
     public void Frames(float seconds)
     {
         for (float t = 0; t < seconds; t += 0.02f)
@@ -42,6 +47,8 @@ public sealed class GameRunner : IDisposable
     {
         Engine.Frame(0.02f);
         commands.AfterFrame();
+        if (Paced)
+            System.Threading.Thread.Sleep(20);
     }
 
     /// <summary>
