@@ -10,6 +10,8 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// The player's actions, one typed line each:
 ///   press METHOD [ARG...]  a button: calls the public handler on the screen or popup on top
+///   click NAME             a UI button wired in the game's code: runs the onClick of the button named NAME
+///   slide NAME VALUE       moves the slider named NAME to VALUE
 ///   shot ANGLE STRENGTH    a shot: press, drag and release on the table (degrees, 0..1)
 ///   touch X Y              a tap at a table point in world units (held for a moment)
 ///   back                   the device's back button
@@ -69,6 +71,8 @@ public class Commands
             switch (words[0])
             {
                 case "press": Press(words[1], words.Skip(2).ToArray()); break;
+                case "click": Click(words[1]); break;
+                case "slide": Slide(words[1], Number(words[2])); break;
                 case "shot": Shot(Number(words[1]), Number(words[2])); break;
                 case "touch": Touch(Number(words[1]), Number(words[2])); break;
                 case "back": IceEngine.ScreenManager.Instance.OnBackButton(); break;
@@ -117,6 +121,27 @@ public class Commands
             }
         }
         Console.WriteLine("Nothing on screen handles " + method);
+    }
+
+    /// <summary>
+    /// The newest active button of that name, as on the screen on top.
+    /// </summary>
+    static void Click(string name)
+    {
+        Button button = Object.FindObjectsOfType<Button>().LastOrDefault(b => b.name == name && b.interactable);
+        if (button == null)
+            Console.WriteLine("No button named " + name);
+        else
+            button.onClick.Invoke();
+    }
+
+    static void Slide(string name, float value)
+    {
+        Slider slider = Object.FindObjectsOfType<Slider>().LastOrDefault(s => s.name == name && s.interactable);
+        if (slider == null)
+            Console.WriteLine("No slider named " + name);
+        else
+            slider.value = value;
     }
 
     static object Convert(string arg, System.Type type)

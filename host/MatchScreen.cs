@@ -131,6 +131,7 @@ public static class MatchScreen
         physics.AddComponent<PostCollisionImpulse>();
         physics.AddComponent<Spin>();
         var gloss = global::Build.Child<SpriteRenderer>(ball, "Gloss").gameObject;
+        gloss.AddComponent<BallRimColor>();
         var flash = global::Build.Child<SpriteRenderer>(gloss, "Flash").gameObject;
         var animator = flash.AddComponent<Animator>();
         animator.AddState("Idle", 0f);

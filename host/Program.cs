@@ -57,6 +57,7 @@ public static class Program
             Engine.Frame(frameStep);
             commands.AfterFrame();
             display.Show();
+            SettingsScreens.ShowChanges();
             gameSeconds += frameStep;
             if (!options.Unpaced)
             {

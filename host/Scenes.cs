@@ -16,6 +16,7 @@ public static class Scenes
         Resources.RegisterPrefab("IngameScene", MatchScreen.Build);
         MatchScreen.DefineLayers();
         Popups.Register();
+        SettingsScreens.Register();
     }
 
     /// <summary>

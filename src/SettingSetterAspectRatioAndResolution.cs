@@ -6,8 +6,8 @@ using UnityEngine;
 public class SettingSetterAspectRatioAndResolution : MonoBehaviour
 {
 	private bool updateNeeded;
-	private int aspectRatioIndex;
-	private int resolutionIndex;
+	private int aspectRatioIndex = -1;
+	private int resolutionIndex = -1;
 	private SettingsResolutionPopulator storage;
 	private PersistedSettings persistedSettings;
 
@@ -20,20 +20,30 @@ public class SettingSetterAspectRatioAndResolution : MonoBehaviour
 			if (setting == PersistedSettings.Setting.ASPECT_RATIO)
 			{
 				// The resolution list follows the aspect ratio.
+				updateNeeded |= newValue != aspectRatioIndex;
 				aspectRatioIndex = newValue;
 				storage.SetResolutionList(newValue);
-				updateNeeded = true;
 			}
 			else if (setting == PersistedSettings.Setting.RESOLUTION)
 			{
+				updateNeeded |= newValue != resolutionIndex;
 				resolutionIndex = newValue;
-				updateNeeded = true;
 			}
 		};
 	}
 
 	/// <summary>
-	/// Applies the chosen resolution once per change, after all of a frame's changes.
+	/// The restored choice is applied at start, so a script that sets the resolution in its own
+	/// Start afterwards (ResolutionChanger's lower resolution) is not undone.
+	/// </summary>
+	void Start()
+	{
+		Update();
+	}
+
+	/// <summary>
+	/// Applies the chosen resolution once per change, after all of a frame's changes; setting the
+	/// same value again (RestoreSettings) applies nothing.
 	/// </summary>
 	void Update()
 	{

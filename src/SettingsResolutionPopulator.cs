@@ -97,15 +97,14 @@ public class SettingsResolutionPopulator : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Counts across all lists as one flat sequence. With lists of 3 and 2, a match on the second
-	/// entry of the second list gives 4. With no match it returns the total count minus one, which
-	/// is -1 when there are no lists.
+	/// The position of the current screen resolution within the list that holds it (the list
+	/// GetCurrentAspectRatioIndex gives), or 0 if no list has it.
 	/// </summary>
 	public int GetCurrentResolutionIndex()
 	{
-		int index = 0;
 		foreach (List<Resolution> list in aspectRatioToResolution.Values)
 		{
+			int index = 0;
 			foreach (Resolution res in list)
 			{
 				if (res.width == Screen.currentResolution.width && res.height == Screen.currentResolution.height)
@@ -116,7 +115,7 @@ public class SettingsResolutionPopulator : MonoBehaviour
 			}
 		}
 		Debug.LogWarning("Couldn't find current resolution " + Screen.width + " x " + Screen.height + " from the list of resolutions");
-		return index-1;
+		return 0;
 	}
 
 	private bool CloseEnough(float a, float b)
