@@ -20,9 +20,13 @@ public sealed class ServerProcess : IDisposable
     /// <summary>
     /// Starts the server and returns once it takes connections; args follow the port on its command line.
     /// </summary>
-    public ServerProcess(params string[] args)
+    public ServerProcess(params string[] args) : this(FreePort(), args)
     {
-        Port = FreePort();
+    }
+
+    public ServerProcess(int port, params string[] args)
+    {
+        Port = port;
         var start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
         start.ArgumentList.Add(Dll());
         start.ArgumentList.Add(Port.ToString());
@@ -53,7 +57,7 @@ public sealed class ServerProcess : IDisposable
         return dll;
     }
 
-    static int FreePort()
+    public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

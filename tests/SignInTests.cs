@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text.Json;
+using IceEngine;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Signing in through Authenticator, WELTADORServer and AuthenticatedHTTPs against the game server
+/// stand-in: the first run registers, later runs log in with the stored account.
+/// </summary>
+public class SignInTests
+{
+    [Fact]
+    public void FirstRunRegistersLaterRunsLogInWithTheStoredAccount()
+    {
+        string prefs = Path.Combine(Path.GetTempPath(), "signin-" + Guid.NewGuid().ToString("N") + ".prefs");
+        int port = ServerProcess.FreePort();
+        ServerProcess server = null;
+        try
+        {
+            string user, password;
+            using (var game = new GameRunner("http://127.0.0.1:" + port, prefs) { Paced = true })
+            {
+                // No server yet: the menu waits under the connecting popup.
+                game.Frames(3);
+                Assert.IsType<OkCancelPopup>(game.Top);
+                Assert.Equal(Translate.String("#CONNECTING_POPUP_TITLE"), ((PopupScreen)game.Top).title.text);
+
+                server = new ServerProcess(port);
+                Assert.True(game.RunUntil(() => game.Top is MainMenuScene, 30));
+                Assert.True(game.Logged("registering at http://127.0.0.1:" + port + "/api/account/register"));
+                user = PlayerPrefs.GetString(Authenticator.GetUserNamePref());
+                password = PlayerPrefs.GetString(Authenticator.GetPasswordPref());
+                Assert.Equal(32, user.Length);
+
+                // A minute on, the requests so far are reported by path.
+                game.Paced = false;
+                game.Frames(60);
+                game.Paced = true;
+                Assert.True(game.RunUntil(() => Stats(server, user, password).Contains("\"account/register\""), 10));
+            }
+            using (var game = new GameRunner(server.Url, prefs) { Paced = true })
+            {
+                Assert.True(game.RunUntil(() => game.Logged("Authenticated successfully"), 30));
+                Assert.False(game.Logged("registering at"));
+                Assert.Equal(user, PlayerPrefs.GetString(Authenticator.GetUserNamePref()));
+                Assert.True(WELTADORServer.Instance.IsLoggedIn());
+                Assert.NotNull(WELTADORServer.Instance.userInfo.Nickname);
+            }
+        }
+        finally
+        {
+            server?.Dispose();
+            File.Delete(prefs);
+        }
+    }
+
+    static string Stats(ServerProcess server, string user, string password)
+    {
+        using (var client = new HttpClient())
+        {
+            var form = new FormUrlEncodedContent(new[] {
+                new System.Collections.Generic.KeyValuePair<string, string>("username", user),
+                new System.Collections.Generic.KeyValuePair<string, string>("password", password),
+                new System.Collections.Generic.KeyValuePair<string, string>("grant_type", "password") });
+            string token = JsonDocument.Parse(client.PostAsync(server.Url + "/api/token", form).Result.Content.ReadAsStringAsync().Result)
+                .RootElement.GetProperty("access_token").GetString();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return client.GetStringAsync(server.Url + "/api/stats").Result;
+        }
+    }
+}
