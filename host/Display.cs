@@ -41,6 +41,12 @@ public class Display
             System.Console.WriteLine("[table] " + rules.GetPlayer(outcome.nextPlayerIndex).name + " to play"
                 + (rules.state == RuleMachine.State.ColorDecided ? " (" + rules.GetPlayer(outcome.nextPlayerIndex).type + ")" : "")
                 + (outcome.BallInHand ? ", ball in hand" : ""));
+            System.Console.WriteLine("[table] balls: " + Positions());
+        };
+        gameState.OnGameEnded += state =>
+        {
+            RuleMachine.PlayerInfo winner = rules.GetPlayer(replay.current.outcome.winningPlayerIndex);
+            System.Console.WriteLine("[table] game over, " + (winner == null ? state.ToString() : "winner: " + winner.name));
         };
         gameState.OnBallPocketedGraphics += ball => System.Console.WriteLine("[table] pocketed " + ball.physics.GetComponent<BallType>().number);
     }
@@ -54,6 +60,18 @@ public class Display
         return string.Join(" | ", rack.GroupBy(b => (int)System.Math.Round(b.transform.position.x / (MatchScreen.BallRadius * 1.732f)))
             .OrderBy(row => row.Key)
             .Select(row => string.Join(" ", row.OrderBy(b => b.transform.position.y).Select(b => b.number))));
+    }
+
+    /// <summary>
+    /// Where each ball on the table lies, as "number (x, y)" in world units.
+    /// </summary>
+    static string Positions()
+    {
+        var balls = Object.FindObjectOfType<BallMovementListener>().GetComponentsInChildren<BallLink>()
+            .Where(b => !b.IsPocketed())
+            .Select(b => new { number = b.physics.GetComponent<BallType>().number, at = b.graphics.transform.position })
+            .OrderBy(b => b.number);
+        return string.Join(" ", balls.Select(b => System.FormattableString.Invariant($"{b.number} ({b.at.x:0.00}, {b.at.y:0.00})")));
     }
 
     static string Text(Text text)
