@@ -12,10 +12,13 @@ public class Display
 {
     GameScreen shown;
     GameState watched;
+    string friends = "";
 
     public void Show()
     {
         GameScreen top = ScreenManager.Instance.PeekScene();
+        if (top is ChallengeScene)
+            ShowFriends((ChallengeScene)top);
         if (top == shown)
             return;
         shown = top;
@@ -49,6 +52,17 @@ public class Display
             System.Console.WriteLine("[table] game over, " + (winner == null ? state.ToString() : "winner: " + winner.name));
         };
         gameState.OnBallPocketedGraphics += ball => System.Console.WriteLine("[table] pocketed " + ball.physics.GetComponent<BallType>().number);
+    }
+
+    /// <summary>
+    /// The challenge screen's list, whenever its lines change.
+    /// </summary>
+    void ShowFriends(ChallengeScene scene)
+    {
+        string list = string.Join(", ", scene.content.GetComponentsInChildren<Text>().Select(t => t.text));
+        if (list != friends)
+            System.Console.WriteLine("[friends] " + list);
+        friends = list;
     }
 
     /// <summary>

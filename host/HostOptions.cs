@@ -6,12 +6,13 @@ using UnityEngine;
 /// </summary>
 public class HostOptions
 {
-    public const string Usage = "usage: Host [--prefs FILE] [--server URL (default http://127.0.0.1:5080)] [--unpaced] [--debug-keys]";
+    public const string Usage = "usage: Host [--prefs FILE] [--server URL (default http://127.0.0.1:5080)] [--unpaced] [--debug-keys] [--steam-friends NAME,NAME...]";
 
     public string PrefsFile = "player.prefs";
     public string Server = "http://127.0.0.1:5080";
     public bool Unpaced;
     public bool DebugKeys;
+    public string[] SteamFriends = new string[0];
 
     public static HostOptions Parse(string[] args)
     {
@@ -30,6 +31,7 @@ public class HostOptions
             {
                 case "--prefs": options.PrefsFile = value; break;
                 case "--server": options.Server = value; break;
+                case "--steam-friends": options.SteamFriends = value.Split(','); break;
                 default: return null;
             }
         }
@@ -42,5 +44,6 @@ public class HostOptions
         PlayerPrefs.UseFile(PrefsFile);
         PlayerPrefs.SetString("CloudHost", Server);
         RuntimeConfiguration.debugKeysEnabled = DebugKeys;
+        Steamworks.SteamFriends.SetFriends(SteamFriends);
     }
 }

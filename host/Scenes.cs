@@ -13,6 +13,9 @@ public static class Scenes
         Resources.RegisterPrefab("MainMenuScene", MainMenu);
         Resources.RegisterPrefab("OfflineScene", Offline);
         Resources.RegisterPrefab("ShopScene", Shop);
+        Resources.RegisterPrefab("PlayFriendsScene", PlayFriends);
+        Resources.RegisterPrefab("FriendLine", () => Line("FriendLine", ""));
+        Resources.RegisterPrefab("NoFriendsLine", () => Line("NoFriendsLine", "No friends to challenge yet"));
         Resources.RegisterPrefab("IngameScene", MatchScreen.Build);
         MatchScreen.DefineLayers();
         Popups.Register();
@@ -60,6 +63,27 @@ public static class Scenes
     {
         var go = new GameObject("ShopScene");
         go.AddComponent<ShopScene>().gameStateFromEditor = go.AddComponent<GameState>();
+        return go;
+    }
+
+    /// <summary>
+    /// The challenge-a-friend screen: its list rebuilds itself from the friend line prefabs.
+    /// </summary>
+    static GameObject PlayFriends()
+    {
+        var go = new GameObject("PlayFriendsScene");
+        var scene = go.AddComponent<ChallengeScene>();
+        scene.gameStateFromEditor = go.AddComponent<GameState>();
+        scene.content = Build.Child(go, "Content");
+        scene.linePrefab = Resources.Load<GameObject>("FriendLine");
+        scene.noFriendsPrefab = Resources.Load<GameObject>("NoFriendsLine");
+        return go;
+    }
+
+    static GameObject Line(string name, string text)
+    {
+        var go = new GameObject(name);
+        go.AddComponent<ChatLine>().text = Build.Text(go, "Text", text);
         return go;
     }
 

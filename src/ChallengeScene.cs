@@ -66,7 +66,21 @@ public class ChallengeScene : GameScreen
 
 
 
+    /// <summary>
+    /// One line per friend of the player, or the no-friends line when there is none.
+    /// </summary>
     private void AddSteamFriends ()
     {
+        var flags = Steamworks.EFriendFlags.k_EFriendFlagImmediate;
+        int count = Steamworks.SteamFriends.GetFriendCount(flags);
+        if (count == 0)
+        {
+            Instantiate(noFriendsPrefab, content.transform);
+        }
+        for (int i = 0; i < count; i++)
+        {
+            GameObject line = Instantiate(linePrefab, content.transform);
+            line.GetComponent<ChatLine>().text.text = Steamworks.SteamFriends.GetFriendPersonaName(Steamworks.SteamFriends.GetFriendByIndex(i, flags));
+        }
     }
 }
