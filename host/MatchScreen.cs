@@ -214,9 +214,6 @@ public static class MatchScreen
     {
         var v3 = global::Build.Child(root, "Version3");
         v3.SetActive(false);
-        var client = v3.AddComponent<GameClientV3>();
-        client.enabled = false;
-        client.cueBall = cue.GetComponentsInChildren<Rigidbody2D>(true).First();
         v3.AddComponent<MatchConnector>().enabled = false;
         v3.AddComponent<MatchConnectorServer>();
         v3.AddComponent<MatchConnectorClient>();
@@ -230,6 +227,10 @@ public static class MatchScreen
         v3.AddComponent<Player>();
         v3.AddComponent<ServerFetchOpponentInfo>().enabled = false;
         v3.AddComponent<ClientReplayTimeLimiter>();
+        // Last, so the transport it uses on starting has started before it.
+        var client = v3.AddComponent<GameClientV3>();
+        client.enabled = false;
+        client.cueBall = cue.GetComponentsInChildren<Rigidbody2D>(true).First();
         return v3;
     }
 }

@@ -19,6 +19,7 @@ public static class Scenes
         Resources.RegisterPrefab("IngameScene", MatchScreen.Build);
         MatchScreen.DefineLayers();
         Popups.Register();
+        OnlineScreens.Register();
         SettingsScreens.Register();
     }
 

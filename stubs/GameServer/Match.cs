@@ -20,7 +20,8 @@ class Match
     public readonly int[] Experience = new int[2];
     /// <summary>Base64 messages waiting for each side, in the order the other side sent them.</summary>
     readonly List<string>[] inbox = { new(), new() };
-    short turn;
+    /// <summary>Index of the turn being played; the game's record 0 is the table before the first shot.</summary>
+    short turn = 1;
     DateTime? deadline;
     short timeoutAsked = -1;
 

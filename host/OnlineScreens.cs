@@ -1,0 +1,45 @@
+using IceEngine;
+using UnityEngine;
+
+/// <summary>
+/// The online lobby and the popups of an online match, as their scene and prefab files would hold
+/// them.
+/// </summary>
+public static class OnlineScreens
+{
+    public static void Register()
+    {
+        Resources.RegisterPrefab("VersusScene", Versus);
+        Resources.RegisterPrefab("PopupMatchMaking", MatchMaking);
+        Resources.RegisterPrefab("PopupAssistance", () => Build.Popup<OkCancelPopup>("PopupAssistance").gameObject.AddComponent<PopupAssistance>().gameObject);
+        foreach (string name in new[] { "PopupMessageWithAvatar", "PopupReconnectingToMatch", "PopupWELTADORConnectionProblem" })
+        {
+            string popup = name;
+            Resources.RegisterPrefab(popup, () => Build.Popup<OkCancelPopup>(popup).gameObject);
+        }
+        Resources.RegisterPrefab("PopupEvents", () => Build.Popup<OkCancelPopup>("PopupEvents").gameObject);
+    }
+
+    static GameObject Versus()
+    {
+        var go = new GameObject("VersusScene");
+        go.AddComponent<VersusScene>().gameStateFromEditor = go.AddComponent<GameState>();
+        return go;
+    }
+
+    /// <summary>
+    /// Searching until the match connects; its closing clip then ends with AnimationFinished.
+    /// </summary>
+    static GameObject MatchMaking()
+    {
+        var go = new GameObject("PopupMatchMaking");
+        var popup = go.AddComponent<MatchMakingPopup>();
+        popup.title = Build.Text(go, "Title");
+        popup.content = Build.Text(go, "Content");
+        var animator = go.AddComponent<Animator>();
+        animator.AddState("Searching", 0f);
+        animator.AddState("Connected", 1f, null, (1f, "AnimationFinished"));
+        animator.AddTransition("Searching", "MatchConnected", "Connected");
+        return go;
+    }
+}
