@@ -46,6 +46,7 @@ public class Display
                 + (outcome.BallInHand ? ", ball in hand" : ""));
             System.Console.WriteLine("[table] balls: " + Positions());
         };
+        gameState.OnMyRealtimeStarted += () => System.Console.WriteLine("[table] your turn");
         gameState.OnGameEnded += state =>
         {
             RuleMachine.PlayerInfo winner = rules.GetPlayer(replay.current.outcome.winningPlayerIndex);

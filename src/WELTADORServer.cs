@@ -191,7 +191,13 @@ public class WELTADORServer : MonoBehaviour {
         return Http.IsLoggedIn() && userInfo != null && serverSettings != null;
     }
 
+    /// <summary>
+    /// Stats go to the selected server only; without one they stay unsent.
+    /// </summary>
     public IEnumerator ReportStats(List<RequestStatDTO> stats) {
+        if (!serverSelected) {
+            yield break;
+        }
         yield return StartCoroutine(Http.PostJSON(Url("stats"), stats));
     }
 
