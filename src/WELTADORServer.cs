@@ -192,7 +192,7 @@ public class WELTADORServer : MonoBehaviour {
     }
 
     /// <summary>
-    /// Stats go to the selected server only; without one they stay unsent.
+    /// Stats go to the selected server only; without one nothing is sent.
     /// </summary>
     public IEnumerator ReportStats(List<RequestStatDTO> stats) {
         if (!serverSelected) {
