@@ -90,6 +90,22 @@ public sealed class ServerProcess : IDisposable
         return false;
     }
 
+    /// <summary>
+    /// A GET of an account's data, signed in as the game does.
+    /// </summary>
+    public string Get(string path, string user, string password)
+    {
+        using (var client = new System.Net.Http.HttpClient())
+        {
+            var form = new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> {
+                ["username"] = user, ["password"] = password, ["grant_type"] = "password" });
+            string token = System.Text.Json.JsonDocument.Parse(client.PostAsync(Url + "/api/token", form).Result.Content.ReadAsStringAsync().Result)
+                .RootElement.GetProperty("access_token").GetString();
+            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            return client.GetStringAsync(Url + "/api/" + path).Result;
+        }
+    }
+
     public void Dispose()
     {
         if (!process.HasExited)

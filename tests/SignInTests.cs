@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text.Json;
 using IceEngine;
 using UnityEngine;
 using Xunit;
@@ -40,7 +37,7 @@ public class SignInTests
                 game.Paced = false;
                 game.Frames(60);
                 game.Paced = true;
-                Assert.True(game.RunUntil(() => Stats(server, user, password).Contains("\"account/register\""), 10));
+                Assert.True(game.RunUntil(() => server.Get("stats", user, password).Contains("\"account/register\""), 10));
             }
             using (var game = new GameRunner(server.Url, prefs) { Paced = true })
             {
@@ -55,21 +52,6 @@ public class SignInTests
         {
             server?.Dispose();
             File.Delete(prefs);
-        }
-    }
-
-    static string Stats(ServerProcess server, string user, string password)
-    {
-        using (var client = new HttpClient())
-        {
-            var form = new FormUrlEncodedContent(new[] {
-                new System.Collections.Generic.KeyValuePair<string, string>("username", user),
-                new System.Collections.Generic.KeyValuePair<string, string>("password", password),
-                new System.Collections.Generic.KeyValuePair<string, string>("grant_type", "password") });
-            string token = JsonDocument.Parse(client.PostAsync(server.Url + "/api/token", form).Result.Content.ReadAsStringAsync().Result)
-                .RootElement.GetProperty("access_token").GetString();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            return client.GetStringAsync(server.Url + "/api/stats").Result;
         }
     }
 }
