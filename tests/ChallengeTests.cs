@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Challenging a friend: the friends list.
+/// Challenging a friend: the friends list, and a challenge accepted on both sides starting one match.
 /// </summary>
 public class ChallengeTests
 {
@@ -26,5 +26,31 @@ public class ChallengeTests
     {
         Assert.Equal(new[] { "Anna", "Bob" }, FriendsListed("Anna", "Bob"));
         Assert.Equal(new[] { "No friends to challenge yet" }, FriendsListed());
+    }
+
+    [Fact]
+    public void AcceptedChallengeBringsBothPlayersIntoTheSameMatch()
+    {
+        using (var server = new ServerProcess())
+        using (var challenger = new HostProcess(server.Url))
+        using (var friend = new HostProcess(server.Url))
+        {
+            foreach (var player in new[] { challenger, friend })
+                Assert.True(player.WaitFor("Authenticated successfully") >= 0, player.Output);
+            // The platform's invite: the challenger challenges the friend's account.
+            var (user, password) = challenger.Account();
+            string answer = server.Post("challenges?opponent=" + friend.Account().user, user, password);
+            long matchId = System.Text.Json.JsonDocument.Parse(answer).RootElement.GetProperty("matchId").GetInt64();
+
+            // The platform delivers the accept on both sides.
+            foreach (var player in new[] { friend, challenger })
+                player.Send("press ChallengeAccepted " + matchId);
+            foreach (var player in new[] { challenger, friend })
+            {
+                Assert.True(player.WaitFor("Challenge MatchStartInfo received: " + matchId) >= 0, player.Output);
+                Assert.True(player.WaitFor("[table] rack") >= 0, player.Output);
+            }
+            Assert.True(challenger.WaitFor("[table] your turn") >= 0, challenger.Output);
+        }
     }
 }

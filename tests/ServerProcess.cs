@@ -95,6 +95,16 @@ public sealed class ServerProcess : IDisposable
     /// </summary>
     public string Get(string path, string user, string password)
     {
+        return Call(System.Net.Http.HttpMethod.Get, path, user, password);
+    }
+
+    public string Post(string path, string user, string password)
+    {
+        return Call(System.Net.Http.HttpMethod.Post, path, user, password);
+    }
+
+    string Call(System.Net.Http.HttpMethod method, string path, string user, string password)
+    {
         using (var client = new System.Net.Http.HttpClient())
         {
             var form = new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> {
@@ -102,7 +112,8 @@ public sealed class ServerProcess : IDisposable
             string token = System.Text.Json.JsonDocument.Parse(client.PostAsync(Url + "/api/token", form).Result.Content.ReadAsStringAsync().Result)
                 .RootElement.GetProperty("access_token").GetString();
             client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-            return client.GetStringAsync(Url + "/api/" + path).Result;
+            var answer = client.SendAsync(new System.Net.Http.HttpRequestMessage(method, Url + "/api/" + path)).Result;
+            return answer.Content.ReadAsStringAsync().Result;
         }
     }
 
