@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
 using Xunit;
 
 /// <summary>
@@ -44,6 +47,48 @@ public class OnlineTests
             // The winner takes both entry fees: 500 to start, 50 paid, 100 won.
             var (user, password) = next.Account();
             Assert.Contains("550", server.Get("wallet", user, password));
+        }
+    }
+
+    /// <summary>
+    /// A signed-in account talking to the server as WELTADORServer does.
+    /// </summary>
+    static HttpClient Account(ServerProcess server, string name)
+    {
+        var client = new HttpClient { BaseAddress = new Uri(server.Url + "/api/") };
+        var fields = new Dictionary<string, string> { ["Username"] = name, ["Password"] = "pw" };
+        client.PostAsync("account/register", new FormUrlEncodedContent(fields)).Result.EnsureSuccessStatusCode();
+        var login = new Dictionary<string, string> { ["username"] = name, ["password"] = "pw", ["grant_type"] = "password" };
+        string token = client.PostAsync("token", new FormUrlEncodedContent(login)).Result.Content.ReadAsStringAsync().Result;
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer",
+            JsonDocument.Parse(token).RootElement.GetProperty("access_token").GetString());
+        return client;
+    }
+
+    static JsonElement Post(HttpClient client, string path, string body = null)
+    {
+        var content = body == null ? null : new StringContent(JsonSerializer.Serialize(body), System.Text.Encoding.UTF8, "application/json");
+        return JsonDocument.Parse(client.PostAsync(path, content).Result.Content.ReadAsStringAsync().Result).RootElement;
+    }
+
+    [Fact]
+    public void ServerAcceptsEachTurnOnceInOrderAndRelaysIt()
+    {
+        using (var server = new ServerProcess())
+        {
+            HttpClient host = Account(server, "host"), guest = Account(server, "guest");
+            Assert.Equal(0, Post(host, "match/request?location=1&card=0").GetProperty("matchId").GetInt64());
+            long id = Post(guest, "match/request?location=1&card=0").GetProperty("matchId").GetInt64();
+            Assert.True(Post(host, "match/request?location=1&card=0").GetProperty("isServer").GetBoolean());
+            Post(host, "match/" + id + "/state?state=" + (int)MatchState.ActivelyPlaying);
+
+            string shot = Convert.ToBase64String(new byte[] { 202, 0, 1, 2 });
+            Assert.Equal((int)TurnSignaling.ReplayAccepted, Post(host, "match/" + id + "/turn?turn=1&replaySeconds=1", shot).GetProperty("state").GetInt32());
+            Assert.Equal((int)TurnSignaling.ReplayRejected, Post(host, "match/" + id + "/turn?turn=1&replaySeconds=1", shot).GetProperty("state").GetInt32());
+            Assert.Equal((int)TurnSignaling.ReplayRejected, Post(guest, "match/" + id + "/turn?turn=5&replaySeconds=1", shot).GetProperty("state").GetInt32());
+            var update = JsonDocument.Parse(guest.GetStringAsync("match/" + id + "/data").Result).RootElement;
+            Assert.Equal(shot, update.GetProperty("datas")[0].GetString());
+            Assert.Equal(2, update.GetProperty("currentTurn").GetInt32());
         }
     }
 }
