@@ -43,6 +43,8 @@ public class HostOptions
         Engine.Reset();
         PlayerPrefs.UseFile(PrefsFile);
         PlayerPrefs.SetString("CloudHost", Server);
+        // The game server stand-in also plays the engine maker's matchmaker and relay service.
+        UnityEngine.Networking.IRelay.Current = new UnityEngine.Networking.HttpRelay(Server);
         RuntimeConfiguration.debugKeysEnabled = DebugKeys;
         Steamworks.SteamFriends.SetFriends(SteamFriends);
     }

@@ -126,5 +126,6 @@ app.MapPost("/api/challenges", (HttpContext c, string opponent) => Auth(c, a => 
 app.MapPost("/api/challenges/{id}/accept", (HttpContext c, long id) => InMatch(c, id, (m, s) => State(store.AcceptChallenge(m, s))));
 app.MapGet("/api/challenges/{id}", (HttpContext c, long id) => Auth(c, a => store.ChallengeInfo(id, a)));
 
+Relay.Map(app); // the engine maker's matchmaker and relay service, played by this process too
 Console.WriteLine("GameServer listening on http://127.0.0.1:" + port + "/");
 app.Run();

@@ -1,5 +1,5 @@
 // Stands in for the engine maker's matchmaker and relay servers, as seen by NetworkMatch and
-// NetworkTransport. The seam lets the relay move out of this process later.
+// NetworkTransport: kept in this process (InProcessRelay) or in the game server stand-in (HttpRelay).
 using System.Collections.Generic;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;

@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.Networking.Match.NetworkMatch, the engine maker's matchmaker client. Rooms
-// live in the relay behind IRelay (in this process for now); callbacks are invoked before the call returns.
+// live in the relay behind IRelay; callbacks are invoked before the call returns.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Networking.Types;
