@@ -6,13 +6,15 @@ using UnityEngine;
 /// </summary>
 public class HostOptions
 {
-    public const string Usage = "usage: Host [--prefs FILE] [--server URL (default http://127.0.0.1:5080)] [--unpaced] [--debug-keys] [--steam-friends NAME,NAME...]";
+    public const string Usage = "usage: Host [--prefs FILE] [--server URL (default http://127.0.0.1:5080)] [--unpaced] [--debug-keys] [--steam-friends NAME,NAME...] [--facebook USERID,TOKEN] [--google-play NAME]";
 
     public string PrefsFile = "player.prefs";
     public string Server = "http://127.0.0.1:5080";
     public bool Unpaced;
     public bool DebugKeys;
     public string[] SteamFriends = new string[0];
+    public string[] Facebook;
+    public string GooglePlayName;
 
     public static HostOptions Parse(string[] args)
     {
@@ -32,6 +34,8 @@ public class HostOptions
                 case "--prefs": options.PrefsFile = value; break;
                 case "--server": options.Server = value; break;
                 case "--steam-friends": options.SteamFriends = value.Split(','); break;
+                case "--facebook": options.Facebook = value.Split(','); break;
+                case "--google-play": options.GooglePlayName = value; break;
                 default: return null;
             }
         }
@@ -47,5 +51,8 @@ public class HostOptions
         UnityEngine.Networking.IRelay.Current = new UnityEngine.Networking.HttpRelay(Server);
         RuntimeConfiguration.debugKeysEnabled = DebugKeys;
         Steamworks.SteamFriends.SetFriends(SteamFriends);
+        if (Facebook != null)
+            FB.SetAccount(Facebook[0], Facebook.Length > 1 ? Facebook[1] : "");
+        Social.SignedInUserName = GooglePlayName;
     }
 }

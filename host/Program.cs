@@ -58,6 +58,7 @@ public static class Program
             commands.AfterFrame();
             display.Show();
             SettingsScreens.ShowChanges();
+            ServiceScreens.ShowChanges();
             gameSeconds += frameStep;
             if (!options.Unpaced)
             {

@@ -12,7 +12,6 @@ public static class Scenes
         Resources.RegisterPrefab("SplashScene", Splash);
         Resources.RegisterPrefab("MainMenuScene", MainMenu);
         Resources.RegisterPrefab("OfflineScene", Offline);
-        Resources.RegisterPrefab("ShopScene", Shop);
         Resources.RegisterPrefab("PlayFriendsScene", PlayFriends);
         Resources.RegisterPrefab("FriendLine", () => Line("FriendLine", ""));
         Resources.RegisterPrefab("NoFriendsLine", () => Line("NoFriendsLine", "No friends to challenge yet"));
@@ -21,6 +20,7 @@ public static class Scenes
         Popups.Register();
         OnlineScreens.Register();
         SettingsScreens.Register();
+        ServiceScreens.Register();
     }
 
     /// <summary>
@@ -60,13 +60,6 @@ public static class Scenes
         return go;
     }
 
-    static GameObject Shop()
-    {
-        var go = new GameObject("ShopScene");
-        go.AddComponent<ShopScene>().gameStateFromEditor = go.AddComponent<GameState>();
-        return go;
-    }
-
     /// <summary>
     /// The challenge-a-friend screen: its list rebuilds itself from the friend line prefabs.
     /// </summary>
@@ -94,6 +87,7 @@ public static class Scenes
         go.AddComponent<GameState>();
         go.AddComponent<MainMenuScene>();
         go.AddComponent<AnalyticsSceneLoaded>();
+        ServiceScreens.AddToMainMenu(go);
         return go;
     }
 }

@@ -1,11 +1,12 @@
 // Stands in for the game's online server: an in-memory HTTP server on 127.0.0.1.
-// Usage: GameServer [port = 5080] [coin assistance waiting seconds = 60]
+// Usage: GameServer [port = 5080] [coin assistance waiting seconds = 60] [link code lifetime seconds = 300]
 using System.Globalization;
 using System.Text.Json;
 
 int port = args.Length > 0 ? int.Parse(args[0]) : 5080;
 var store = new Store { Name = "local:" + port };
 if (args.Length > 1) store.AssistanceWaitSeconds = double.Parse(args[1], CultureInfo.InvariantCulture);
+if (args.Length > 2) store.CodeSeconds = double.Parse(args[2], CultureInfo.InvariantCulture);
 
 var builder = WebApplication.CreateSlimBuilder();
 builder.WebHost.UseUrls("http://127.0.0.1:" + port);

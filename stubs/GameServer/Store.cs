@@ -54,13 +54,13 @@ class Store
 {
     public const decimal StartCredits = 500, TournamentFee = 100, FacebookAward = 1000, AssistanceAmount = 100, VideoAdAward = 50;
     public const int TournamentLocation = -42, TournamentId = 1, MaxWins = 3, MaxLosses = 3, TurnSeconds = 30, CodeLength = 6,
-        CodeSeconds = 300, QueueSeconds = 5, WinExperience = 100, LossExperience = 25;
+        QueueSeconds = 5, WinExperience = 100, LossExperience = 25;
     /// <summary>Location id and entry fee; the winner of a match takes both fees.</summary>
     static readonly Dictionary<int, decimal> fees = new() { [1] = 50, [2] = 200, [3] = 1000 };
     static readonly MatchState[] finalStates = { MatchState.FinishedSuccessfully, MatchState.FinishedByAutomata, MatchState.MasterForfeited,
         MatchState.ClientForfeited, MatchState.Unfinished, MatchState.CanceledBeforeStarting, MatchState.InternalError };
 
-    public double AssistanceWaitSeconds = 60;
+    public double AssistanceWaitSeconds = 60, CodeSeconds = 300;
     public string Name;
     readonly Dictionary<string, Account> users = new(), tokens = new();
     readonly Dictionary<string, string> passwords = new();
@@ -299,9 +299,9 @@ class Store
 
     public static object Catalogue() => new[]
     {
-        new { id = "coins_small", cost = 0.99m, currencySymbol = "$", consumable = true, formattedCost = "$0.99" },
-        new { id = "coins_large", cost = 4.99m, currencySymbol = "$", consumable = true, formattedCost = "$4.99" },
-        new { id = "cue_gold", cost = 2.99m, currencySymbol = "$", consumable = false, formattedCost = "$2.99" },
+        new { id = "coins_small", cost = 0.99m, currencySymbol = "$", consumable = true },
+        new { id = "coins_large", cost = 4.99m, currencySymbol = "$", consumable = true },
+        new { id = "cue_gold", cost = 2.99m, currencySymbol = "$", consumable = false },
     };
 
     // ---- device linking ----
