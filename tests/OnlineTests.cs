@@ -29,6 +29,9 @@ public class OnlineTests
             int turn = first.WaitFor("[table] your turn");
             Assert.True(turn >= 0, first.Output);
             Assert.True(second.WaitFor("firing event OnGameStarted") >= 0, second.Output);
+            // Both sides also reach each other through the engine's relay.
+            foreach (var player in new[] { first, second })
+                Assert.True(player.WaitFor("Connected through relay") >= 0, player.Output);
             first.Send("shot 0 1");
             Assert.True(first.WaitFor("Reply from MatchSendTurn: ReplayAccepted", turn) >= 0, first.Output);
             Assert.True(second.WaitFor("Replay.FetchNext() 2 / 2") >= 0, second.Output);
