@@ -35,14 +35,24 @@ public static class Build
     }
 
     /// <summary>
-    /// An Ok/Cancel popup's common parts: title, content and the two buttons' labels.
+    /// A popup with just its title and content texts.
     /// </summary>
-    public static T Popup<T>(string name) where T : OkCancelPopup
+    public static T Plain<T>(string name) where T : IceEngine.PopupScreen
     {
         var go = new GameObject(name);
         var popup = go.AddComponent<T>();
         popup.title = Text(go, "Title");
         popup.content = Text(go, "Content");
+        return popup;
+    }
+
+    /// <summary>
+    /// An Ok/Cancel popup's common parts: title, content and the two buttons' labels.
+    /// </summary>
+    public static T Popup<T>(string name) where T : OkCancelPopup
+    {
+        T popup = Plain<T>(name);
+        GameObject go = popup.gameObject;
         popup.OkText = Button(go, "Ok", "OK");
         popup.CancelText = Button(go, "Cancel", "Cancel");
         return popup;

@@ -32,10 +32,7 @@ public static class OnlineScreens
     /// </summary>
     static GameObject MatchMaking()
     {
-        var go = new GameObject("PopupMatchMaking");
-        var popup = go.AddComponent<MatchMakingPopup>();
-        popup.title = Build.Text(go, "Title");
-        popup.content = Build.Text(go, "Content");
+        GameObject go = Build.Plain<MatchMakingPopup>("PopupMatchMaking").gameObject;
         var animator = go.AddComponent<Animator>();
         animator.AddState("Searching", 0f);
         animator.AddState("Connected", 1f, null, (1f, "AnimationFinished"));

@@ -10,21 +10,9 @@ public static class Popups
     public static void Register()
     {
         Resources.RegisterPrefab("PopupWaitingNoAvatar", () => Build.Popup<OkCancelPopup>("PopupWaitingNoAvatar").gameObject);
-        Resources.RegisterPrefab("PausePopup", () => Plain<PausePopup>("PausePopup").gameObject);
+        Resources.RegisterPrefab("PausePopup", () => Build.Plain<PausePopup>("PausePopup").gameObject);
         Resources.RegisterPrefab("GameOverScene", GameOver);
         Resources.RegisterPrefab("EnglishBallPopup", EnglishBall);
-    }
-
-    /// <summary>
-    /// A popup with just its title and content texts.
-    /// </summary>
-    static T Plain<T>(string name) where T : PopupScreen
-    {
-        var go = new GameObject(name);
-        var popup = go.AddComponent<T>();
-        popup.title = Build.Text(go, "Title");
-        popup.content = Build.Text(go, "Content");
-        return popup;
     }
 
     /// <summary>
@@ -32,7 +20,7 @@ public static class Popups
     /// </summary>
     static GameObject GameOver()
     {
-        var popup = Plain<GameOverPopup>("GameOverScene");
+        var popup = Build.Plain<GameOverPopup>("GameOverScene");
         GameObject go = popup.gameObject;
         popup.replayButton = Build.Button(go, "PlayAgain", "Play again").GetComponentInParent<Button>();
         Build.Button(go, "MainMenu", "Main menu");
@@ -51,7 +39,7 @@ public static class Popups
     /// </summary>
     static GameObject EnglishBall()
     {
-        var popup = Plain<EnglishBallPopup>("EnglishBallPopup");
+        var popup = Build.Plain<EnglishBallPopup>("EnglishBallPopup");
         popup.aimingCircle = Build.Child<Image>(popup.gameObject, "AimingCircle");
         popup.limit = Build.Child<RectTransform>(popup.gameObject, "Limit");
         popup.limit.position = new Vector3(1.5f, 0, 0);

@@ -24,7 +24,7 @@ public static class ServiceScreens
     {
         Resources.RegisterPrefab("TournamentScene", Tournament);
         Resources.RegisterPrefab("ShopScene", Shop);
-        Resources.RegisterPrefab("LoadingPopup", () => Plain<LoadingPopup>("LoadingPopup").gameObject);
+        Resources.RegisterPrefab("LoadingPopup", () => Build.Plain<LoadingPopup>("LoadingPopup").gameObject);
         Resources.RegisterPrefab("PopupClaimReward", () => Build.Popup<OkCancelPopup>("PopupClaimReward").gameObject);
         Resources.RegisterPrefab("PopupWelcomeBack", WelcomeBack);
         Resources.RegisterPrefab("PopupFacebookConnection", () => Build.Popup<FacebookConnectionPopup>("PopupFacebookConnection").gameObject);
@@ -42,15 +42,6 @@ public static class ServiceScreens
         menu.AddComponent<AssistanceChecker>();
         Build.Text(menu, "VideoAdAmount").gameObject.AddComponent<VideoAdAmountSetter>();
         Build.Text(menu, "ServerName").gameObject.AddComponent<ServerName>();
-    }
-
-    static T Plain<T>(string name) where T : PopupScreen
-    {
-        var go = new GameObject(name);
-        var popup = go.AddComponent<T>();
-        popup.title = Build.Text(go, "Title");
-        popup.content = Build.Text(go, "Content");
-        return popup;
     }
 
     static Button Button(GameObject parent, string name, string label, UnityAction onClick)
