@@ -19,6 +19,11 @@ public static class ServiceScreens
     const int maxWins = 3, maxLosses = 3;
     static readonly string[] watched = { "MainMenuScene", "TournamentScene", "ShopScene", "PopupLinkDevices", "PopupFacebookConnection", "PopupWelcomeBack" };
     static readonly Dictionary<string, string> shown = new Dictionary<string, string>();
+    /// <summary>
+    /// Screens seen at a frame's end: a screen's parts are shown from its second frame on, once its
+    /// scripts have started.
+    /// </summary>
+    static readonly HashSet<int> started = new HashSet<int>();
 
     public static void Register()
     {
@@ -180,7 +185,7 @@ public static class ServiceScreens
             Print("player", "[player] ", user.Nickname + " (account " + user.userId + (user.facebookConnected ? ", Facebook connected)" : ")"));
             Print("wallet", "[wallet] credits: ", CreditFormatter.Format(server.inventory.credits.Sum(c => c.amount)));
         }
-        foreach (GameScreen screen in Object.FindObjectsOfType<GameScreen>().Where(s => watched.Contains(s.name)))
+        foreach (GameScreen screen in Object.FindObjectsOfType<GameScreen>().Where(s => watched.Contains(s.name) && !started.Add(s.GetHashCode())))
             foreach (Transform part in screen.GetComponentsInChildren<Transform>(true))
                 Print(screen.GetHashCode() + part.name, "[" + screen.name + "] " + part.name + ": ", State(part.gameObject));
     }
