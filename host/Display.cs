@@ -46,7 +46,11 @@ public class Display
                 + (outcome.BallInHand ? ", ball in hand" : ""));
             System.Console.WriteLine("[table] balls: " + Positions());
         };
-        gameState.OnMyRealtimeStarted += () => System.Console.WriteLine("[table] your turn");
+        // Online and against the computer "your turn" marks this side's turns; in a local two-player
+        // match both players sit at this screen.
+        RuntimeConfiguration match = RuntimeConfiguration.Instance;
+        if (!match.isOffline || match.isSinglePlayer)
+            gameState.OnMyRealtimeStarted += () => System.Console.WriteLine("[table] your turn");
         gameState.OnGameEnded += state =>
         {
             RuleMachine.PlayerInfo winner = rules.GetPlayer(replay.current.outcome.winningPlayerIndex);
