@@ -137,8 +137,7 @@ public class WELTADORServer : MonoBehaviour {
     /// "game-eu.example" gives "https://game-eu.example/"; an address with a scheme is kept as is.
     /// </summary>
     static string BaseUrl(string host) {
-        if (!host.Contains("://"))
-        {
+        if (!host.Contains("://")) {
             host = "https://" + host;
         }
         return host.TrimEnd('/') + "/";

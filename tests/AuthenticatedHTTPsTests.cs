@@ -37,7 +37,7 @@ public class AuthenticatedHTTPsTests
         using (var listener = new HttpListener())
         using (var game = new GameRunner { Paced = true })
         {
-            int port = 20000 + Environment.ProcessId % 20000;
+            int port = ServerProcess.FreePort();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
             new Thread(() =>

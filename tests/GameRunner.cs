@@ -24,10 +24,19 @@ public sealed class GameRunner : IDisposable
         if (prefsFile != null)
             PlayerPrefs.UseFile(prefsFile);
         PlayerPrefs.SetString("CloudHost", server);
+        UnityEngine.Networking.IRelay.Current = new UnityEngine.Networking.HttpRelay(server);
         UnityEngine.Random.InitState(7);
         Scenes.Register();
         Scenes.CreateRoot();
         ScreenManager.Instance.PushScene("SplashScene");
+    }
+
+    /// <summary>
+    /// A new PlayerPrefs file's path in the temporary folder; the test deletes it.
+    /// </summary>
+    public static string TempPrefs()
+    {
+        return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N") + ".prefs");
     }
 
     public GameScreen Top { get { return ScreenManager.Instance.PeekScene(); } }

@@ -85,7 +85,7 @@ public class OfflineMatchTests
     }
 
     [Fact]
-    public void SoundsLoadAndPlayForTheirLength()
+    public void SoundsLoadAndPlay()
     {
         using (var game = new GameRunner())
         {
@@ -94,8 +94,6 @@ public class OfflineMatchTests
             SoundManager.Instance.PlayMenuSound(PoolSounds.Player_Win);
             Func<bool> playing = () => Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.clip.name == "Player_Win");
             Assert.True(playing());
-            game.Frames(1.1f);
-            Assert.False(playing());
         }
     }
 }

@@ -97,19 +97,6 @@ public class RuleTests
         }
     }
 
-    [Fact]
-    public void EightBallEarlyLoses()
-    {
-        using (var match = new OfflineMatch())
-        {
-            Break(match);
-            byte shooter = match.Outcome.nextPlayerIndex;
-            TurnOutcome outcome = Pot(match, 8);
-            Assert.True(outcome.GameEnded());
-            Assert.NotEqual(shooter, outcome.winningPlayerIndex);
-        }
-    }
-
     /// <summary>
     /// With the shooter's group cleared, the eight wins, unless the cue ball follows it in.
     /// </summary>

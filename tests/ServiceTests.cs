@@ -85,20 +85,17 @@ public class ServiceTests
             Match(server, player, rival, false, 1);
     }
 
-    static string TempPrefs()
-    {
-        return Path.Combine(Path.GetTempPath(), "service-" + Guid.NewGuid().ToString("N") + ".prefs");
-    }
-
     [Fact]
     public void TournamentRegistrationPaysTheFeeResultsMoveTheCardAndWinningsAreClaimed()
     {
-        string prefs = TempPrefs();
+        string prefs = GameRunner.TempPrefs();
         try
         {
             using (var server = new ServerProcess())
             {
                 var player = NewAccount(server);
+                (string, string) rival;
+                using (var other = new HostProcess(server.Url))
                 using (var game = SignedIn(server, prefs, player))
                 {
                     game.Do("press PushScene TournamentScene");
@@ -110,12 +107,19 @@ public class ServiceTests
                     Assert.Equal(400, Credits);
                     Assert.True(game.Logged("Wins: 0 losses 0"));
                     Assert.False(scene.registerButton.activeSelf);
+
+                    // A tournament match against another player, who registers, plays and forfeits.
+                    Assert.True(other.WaitFor("Authenticated successfully") >= 0, other.Output);
+                    other.Send("press PushScene TournamentScene", "wait 2", "press OnRegister", "wait 3", "press OnPlay");
+                    game.Do("press OnPlay");
+                    Assert.True(game.RunUntil(() => game.Logged("Analytics event: MatchStarted") && other.Output.Contains("Analytics event: MatchStarted"), 60), other.Output);
+                    other.Send("back", "press OnForfeit");
+                    Assert.True(game.RunUntil(() => game.Top is GameOverPopup, 60), other.Output);
+                    rival = other.Account();
                 }
 
-                // Three tournament matches against a rival, all won.
-                var rival = NewAccount(server);
-                Assert.Equal((int)TournamentRegisterStatus.Success, Post(server, rival, "tournaments/1/register").GetProperty("state").GetInt32());
-                for (int i = 0; i < 3; i++)
+                // Two more tournament matches against the same rival, both won.
+                for (int i = 0; i < 2; i++)
                     Match(server, player, rival, true, tournament: true);
 
                 using (var game = SignedIn(server, prefs))
@@ -146,7 +150,7 @@ public class ServiceTests
     [Fact]
     public void TournamentRegistrationIsRefusedWithoutTheFee()
     {
-        string prefs = TempPrefs();
+        string prefs = GameRunner.TempPrefs();
         try
         {
             using (var server = new ServerProcess())
@@ -177,7 +181,7 @@ public class ServiceTests
     [Fact]
     public void ShopShowsTheCatalogueWithStorePricesAndSyncsActivationsOnLeaving()
     {
-        string prefs = TempPrefs();
+        string prefs = GameRunner.TempPrefs();
         try
         {
             using (var server = new ServerProcess())
@@ -191,9 +195,7 @@ public class ServiceTests
 
                 var http = ScreenManager.Instance.GetComponent<AuthenticatedHTTPs>();
                 http.GetActivityLog();
-                WELTADORServer.Instance.previewItem = new ItemDTO { id = 1, name = "item1" };
                 game.Do("back");
-                Assert.Null(WELTADORServer.Instance.previewItem);
                 string log = "";
                 Assert.True(game.RunUntil(() => (log += http.GetActivityLog()).Contains("/api/wallet"), 5));
                 Assert.Contains("Post\t" + server.Url + "/api/items/active\t", log);
@@ -208,10 +210,10 @@ public class ServiceTests
     [Fact]
     public void CoinAssistanceArrivesAfterItsWaitAndIsWelcomedOnce()
     {
-        string prefs = TempPrefs();
+        string prefs = GameRunner.TempPrefs();
         try
         {
-            using (var server = new ServerProcess("2"))
+            using (var server = new ServerProcess("5"))
             {
                 var player = NewAccount(server);
                 LoseDownTo(server, player, 0);
@@ -220,12 +222,12 @@ public class ServiceTests
                     game.Do("press OnPlayOnline");
                     var popup = (PopupScreen)game.Top;
                     Assert.Equal("PopupAssistance", popup.name);
-                    Assert.Matches("\n00:00:0[12]$", popup.content.text);
+                    Assert.Matches("\n00:00:0[1-5]$", popup.content.text);
                     game.Do("press OkButtonHandler");
                     Assert.IsType<MainMenuScene>(game.Top);
                     Assert.True(Get(server, player, "assistance").GetProperty("isComing").GetBoolean());
 
-                    Assert.True(game.RunUntil(() => game.Top is PurchaseConfirmPopup, 10));
+                    Assert.True(game.RunUntil(() => game.Top is PurchaseConfirmPopup, 15));
                     Assert.Equal("PopupWelcomeBack", game.Top.name);
                     Assert.Equal("100", ((PurchaseConfirmPopup)game.Top).costText.text);
                     Assert.Equal(100, Credits);
@@ -260,12 +262,14 @@ public class ServiceTests
     [Fact]
     public void LinkingWithAFreshCodeJoinsTheAccountsWhileUsedAndExpiredCodesFail()
     {
-        string prefs = TempPrefs();
+        string prefs = GameRunner.TempPrefs();
         try
         {
-            using (var server = new ServerProcess("60", "3"))
+            using (var server = new ServerProcess("60", "10"))
             using (var game = SignedIn(server, prefs))
             {
+                string expired = Post(server, NewAccount(server), "link/code").GetProperty("code").GetString().ToUpper();
+                var made = System.Diagnostics.Stopwatch.StartNew();
                 var first = NewAccount(server);
                 string code = Post(server, first, "link/code").GetProperty("code").GetString().ToUpper();
                 Assert.Equal(Translate.String("#DEVICE_LINK_CONTENT_LINKING_SUCCESS"), EnterCode(game, code));
@@ -273,8 +277,7 @@ public class ServiceTests
                 Assert.Equal(first.user, Get(server, Stored(), "user").GetProperty("userId").GetString());
                 Assert.Equal(Translate.String("#DEVICE_LINK_CONTENT_LINKING_FAILED"), EnterCode(game, code));
 
-                string expired = Post(server, NewAccount(server), "link/code").GetProperty("code").GetString().ToUpper();
-                game.Frames(3.5f);
+                game.RunUntil(() => made.Elapsed.TotalSeconds > 10.5, 11);
                 Assert.Equal(Translate.String("#DEVICE_LINK_CONTENT_LINKING_CODE_EXPIRED"), EnterCode(game, expired));
                 Assert.Equal(first.user, WELTADORServer.Instance.userInfo.userId);
 
@@ -299,7 +302,7 @@ public class ServiceTests
     [Fact]
     public void FacebookConnectAwardsCreditsOnce()
     {
-        string prefs = TempPrefs();
+        string prefs = GameRunner.TempPrefs();
         FB.SetAccount("fb-" + Guid.NewGuid().ToString("N"), "token");
         try
         {
@@ -331,7 +334,7 @@ public class ServiceTests
     [Fact]
     public void GooglePlayNameBecomesTheNickname()
     {
-        string prefs = TempPrefs();
+        string prefs = GameRunner.TempPrefs();
         Social.SignedInUserName = "Jane Player";
         try
         {

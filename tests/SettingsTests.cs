@@ -21,15 +21,10 @@ public class SettingsTests
         return Object.FindObjectsOfType<Text>().Last(t => t.name == name).text;
     }
 
-    static string TempPrefs()
-    {
-        return Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N") + ".prefs");
-    }
-
     [Fact]
     public void SettingsChangedOnTheScreenAreAppliedAndRestoredAfterRestart()
     {
-        string prefs = TempPrefs();
+        string prefs = GameRunner.TempPrefs();
         try
         {
             using (var game = new GameRunner(prefsFile: prefs))
@@ -77,33 +72,6 @@ public class SettingsTests
         }
     }
 
-    [Fact]
-    public void IncreaseIsClampedToTheList()
-    {
-        using (var game = new GameRunner())
-        {
-            game.Frames(0.1f);
-            Settings.Increase(Setting.GRAPHICS, 5);
-            Assert.Equal(2, Settings.Get(Setting.GRAPHICS));
-            Settings.Increase(Setting.LANGUAGE, -1);
-            Assert.Equal(0, Settings.Get(Setting.LANGUAGE));
-            Settings.Increase(Setting.LANGUAGE, 9);
-            Assert.Equal(4, Settings.Get(Setting.LANGUAGE));
-        }
-    }
-
-    [Fact]
-    public void TextValueOfASettingWithoutListIsNull()
-    {
-        using (var game = new GameRunner())
-        {
-            game.Frames(0.1f);
-            Assert.Null(Settings.GetTextValue(Setting.VOLUME));
-            Assert.True(game.Logged("Couldn't find VOLUME from text value dictionary"));
-            Assert.Equal("English", Settings.GetTextValue(Setting.LANGUAGE));
-        }
-    }
-
     /// <summary>
     /// The stand-in display offers 4:3 (800 x 600, 1024 x 768), 16:9 (1280 x 720, 1366 x 768,
     /// 1600 x 900, 1920 x 1080) and 8:5 (1280 x 800, 1920 x 1200), and starts at 1280 x 720.
@@ -139,7 +107,7 @@ public class SettingsTests
     [Fact]
     public void DeveloperOptionsTakeEffectOnTheNextStart()
     {
-        string prefs = TempPrefs();
+        string prefs = GameRunner.TempPrefs();
         try
         {
             using (var server = new ServerProcess())

@@ -13,7 +13,7 @@ public class SignInTests
     [Fact]
     public void FirstRunRegistersLaterRunsLogInWithTheStoredAccount()
     {
-        string prefs = Path.Combine(Path.GetTempPath(), "signin-" + Guid.NewGuid().ToString("N") + ".prefs");
+        string prefs = GameRunner.TempPrefs();
         int port = ServerProcess.FreePort();
         ServerProcess server = null;
         try

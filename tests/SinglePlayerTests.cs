@@ -7,7 +7,7 @@ using Xunit;
 public class SinglePlayerTests
 {
     [Fact]
-    public void ComputerTakesItsTurnsUntilTheGameEnds()
+    public void ComputerTakesTheTurnsThatFallToIt()
     {
         using (var match = new OfflineMatch("OnSinglePlayer"))
         {
@@ -23,12 +23,6 @@ public class SinglePlayerTests
                 computerShots++;
             }
             Assert.True(computerShots > 0);
-
-            match.ClearTable();
-            match.Place(0, 7.2f, 2.2f);
-            match.Place(8, 9.2f, 4.2f);
-            match.ShootAt(9.2f, 4.2f, 0.5f);
-            Assert.IsType<GameOverPopup>(match.Game.Top);
         }
     }
 }

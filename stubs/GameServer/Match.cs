@@ -2,8 +2,6 @@
 // server's turn clock. Side 0 hosts, side 1 joins.
 using System.Buffers.Binary;
 
-enum TurnSignaling { ReplayAccepted, ReplayRejected, TimeoutAccepted, TimeoutRejected }
-
 class Match
 {
     const short TimeoutMessage = 1001, ClientForfeit = 212, ServerForfeit = 213;

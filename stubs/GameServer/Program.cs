@@ -62,10 +62,10 @@ app.MapPost("/api/user/nickname", (HttpContext c, string name) => Auth(c, a =>
 app.MapGet("/api/wallet", (HttpContext c) => Auth(c, a => Store.Coins(a.Coins)));
 app.MapGet("/api/inventory", (HttpContext c) => Auth(c, store.Inventory));
 app.MapGet("/api/items/active", (HttpContext c) => Auth(c, store.ActiveItems));
-app.MapPost("/api/items/active", async (HttpContext c, long? preview) =>
+app.MapPost("/api/items/active", async (HttpContext c) =>
 {
     var ids = await Body<List<long>>(c);
-    return Auth(c, a => store.SetActiveItems(a, ids, preview));
+    return Auth(c, a => store.SetActiveItems(a, ids));
 });
 app.MapGet("/api/rank", (HttpContext c) => Auth(c, a => a.Rank(0)));
 app.MapGet("/api/settings", (HttpContext c) => Auth(c, a => store.Settings()));

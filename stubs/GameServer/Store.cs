@@ -2,12 +2,6 @@
 // tournaments, link codes, coin assistance, challenges. Everything lives in memory; callers lock it.
 using System.Security.Cryptography;
 
-// Wire enums, numbered as the game's own copies.
-enum MatchState { Created, WaitingOpponent, OpponentConnecting, ActivelyPlaying, FinishedSuccessfully, FinishedByAutomata,
-    MasterForfeited, ClientForfeited, Unfinished, CanceledBeforeStarting, InternalError, ChallengeAccepted }
-enum TournamentRegisterStatus { Success, NotFound, AlreadyRegistered, CannotAfford, NotClaimable }
-enum LinkingStatus { Pending, Success, Failed, CodeExpired, FailedSteamAlreadyExists, FailedAlreadyLinkedAccounts }
-
 record RequestStat(string path, int retries, float seconds);
 
 class Account
@@ -15,9 +9,7 @@ class Account
     public string Username, Nickname, FacebookId;
     public decimal Coins;
     public int Experience;
-    public HashSet<long> Owned = new();
     public List<long> ActiveItems = new();
-    public long? PreviewItem;
     public DateTime? AssistanceDue;
     public Match Pending;
     public Card Card;
@@ -288,14 +280,13 @@ class Store
 
     public object ActiveItems(Account a) => a.ActiveItems.Select(id => new { id, name = "item" + id });
 
-    public object SetActiveItems(Account a, List<long> ids, long? preview)
+    public object SetActiveItems(Account a, List<long> ids)
     {
-        a.ActiveItems = ids.Where(a.Owned.Contains).ToList();
-        a.PreviewItem = preview != null && a.Owned.Contains(preview.Value) ? preview : null;
+        a.ActiveItems = ids;
         return ActiveItems(a);
     }
 
-    public object Inventory(Account a) => new { credits = Coins(a.Coins), items = a.Owned.Select(id => new { id, name = "item" + id }) };
+    public object Inventory(Account a) => new { credits = Coins(a.Coins), items = Array.Empty<object>() };
 
     public static object Catalogue() => new[]
     {

@@ -1,5 +1,5 @@
 // Stands in for the engine maker's matchmaker and relay servers, as seen by NetworkMatch and
-// NetworkTransport: kept in this process (InProcessRelay) or in the game server stand-in (HttpRelay).
+// NetworkTransport: kept in the game server stand-in process (HttpRelay).
 using System.Collections.Generic;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;
@@ -21,7 +21,8 @@ namespace UnityEngine.Networking
     /// </summary>
     internal interface IRelay
     {
-        static IRelay Current = new InProcessRelay();
+        /// <summary>Set by the host (or a test) to the game server stand-in's relay.</summary>
+        static IRelay Current;
 
         MatchInfo CreateMatch(string name, bool advertise, string password);
 

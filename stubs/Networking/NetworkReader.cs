@@ -1,7 +1,6 @@
 // Stands in for UnityEngine.Networking.NetworkReader (UNET): reads back what NetworkWriter wrote.
 using System;
 using System.Buffers.Binary;
-using System.Text;
 
 namespace UnityEngine.Networking
 {
@@ -29,20 +28,11 @@ namespace UnityEngine.Networking
         public short ReadInt16() { return BinaryPrimitives.ReadInt16LittleEndian(Take(2)); }
         public ushort ReadUInt16() { return BinaryPrimitives.ReadUInt16LittleEndian(Take(2)); }
         public int ReadInt32() { return BinaryPrimitives.ReadInt32LittleEndian(Take(4)); }
-        public uint ReadUInt32() { return BinaryPrimitives.ReadUInt32LittleEndian(Take(4)); }
         public long ReadInt64() { return BinaryPrimitives.ReadInt64LittleEndian(Take(8)); }
-        public ulong ReadUInt64() { return BinaryPrimitives.ReadUInt64LittleEndian(Take(8)); }
         public float ReadSingle() { return BinaryPrimitives.ReadSingleLittleEndian(Take(4)); }
-        public double ReadDouble() { return BinaryPrimitives.ReadDoubleLittleEndian(Take(8)); }
         public Vector2 ReadVector2() { return new Vector2(ReadSingle(), ReadSingle()); }
         public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
         public Quaternion ReadQuaternion() { return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
-
-        public string ReadString()
-        {
-            ushort count = ReadUInt16();
-            return Encoding.UTF8.GetString(Take(count));
-        }
 
         /// <summary>A zero count gives an empty array.</summary>
         public byte[] ReadBytesAndSize()

@@ -21,15 +21,9 @@ namespace UnityEngine.Networking
         WrongHost = 1,
         WrongConnection = 2,
         WrongChannel = 3,
-        NoResources = 4,
-        BadMessage = 5,
         Timeout = 6,
         MessageToLong = 7,
         WrongOperation = 8,
-        VersionMismatch = 9,
-        CRCMismatch = 10,
-        DNSFailure = 11,
-        UsageError = 12,
     }
 
     public static class NetworkTransport

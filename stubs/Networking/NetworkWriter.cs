@@ -1,8 +1,7 @@
 // Stands in for UnityEngine.Networking.NetworkWriter (UNET): writes values into a growing byte buffer
-// in UNET's layout (little-endian fixed-size values, packed uint32, ushort-prefixed bytes and strings).
+// in UNET's layout (little-endian fixed-size values, packed uint32, ushort-prefixed bytes).
 using System;
 using System.Buffers.Binary;
-using System.Text;
 
 namespace UnityEngine.Networking
 {
@@ -34,22 +33,10 @@ namespace UnityEngine.Networking
         public void Write(int value) { BinaryPrimitives.WriteInt32LittleEndian(Take(4), value); }
         public void Write(uint value) { BinaryPrimitives.WriteUInt32LittleEndian(Take(4), value); }
         public void Write(long value) { BinaryPrimitives.WriteInt64LittleEndian(Take(8), value); }
-        public void Write(ulong value) { BinaryPrimitives.WriteUInt64LittleEndian(Take(8), value); }
         public void Write(float value) { BinaryPrimitives.WriteSingleLittleEndian(Take(4), value); }
-        public void Write(double value) { BinaryPrimitives.WriteDoubleLittleEndian(Take(8), value); }
         public void Write(Vector2 value) { Write(value.x); Write(value.y); }
         public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
         public void Write(Quaternion value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
-
-        /// <summary>ushort byte count then UTF-8 bytes; null is written as an empty string.</summary>
-        public void Write(string value)
-        {
-            byte[] bytes = Encoding.UTF8.GetBytes(value ?? string.Empty);
-            if (bytes.Length > ushort.MaxValue)
-                throw new IndexOutOfRangeException("NetworkWriter string too long: " + bytes.Length);
-            Write((ushort)bytes.Length);
-            bytes.CopyTo(Take(bytes.Length));
-        }
 
         /// <summary>ushort count then the first count bytes; null or 0 writes only a zero count.</summary>
         public void WriteBytesAndSize(byte[] value, int count)

@@ -22,9 +22,6 @@ namespace Steamworks
 
     public static class SteamFriends
     {
-        /// <summary>Steam ids of individual accounts start here.</summary>
-        const ulong firstIndividualId = 76561197960265728UL;
-
         static string[] friends = new string[0];
 
         /// <summary>The player's immediate friends, by persona name.</summary>
@@ -40,15 +37,13 @@ namespace Steamworks
 
         public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags)
         {
-            return iFriend >= 0 && iFriend < GetFriendCount(iFriendFlags)
-                ? new CSteamID(firstIndividualId + 1 + (ulong)iFriend) : new CSteamID(0);
+            return new CSteamID((ulong)iFriend);
         }
 
-        /// <summary>"[unknown]" for an id that is no friend, as Steam answers.</summary>
+        /// <summary>A friend's id is its index in the list.</summary>
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
-            ulong index = steamIDFriend.m_SteamID - firstIndividualId - 1;
-            return index < (ulong)friends.Length ? friends[index] : "[unknown]";
+            return friends[steamIDFriend.m_SteamID];
         }
     }
 }

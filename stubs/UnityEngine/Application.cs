@@ -46,9 +46,6 @@ namespace UnityEngine
             fullScreen = fullscreen;
         }
 
-        /// <summary>Host side: the list the display reports (Screen.resolutions).</summary>
-        public static void SetAvailableResolutions(params Resolution[] list) { available = (Resolution[])list.Clone(); }
-
         internal static void Reset()
         {
             width = 1280; height = 720; fullScreen = false; sleepTimeout = SleepTimeout.SystemSetting;

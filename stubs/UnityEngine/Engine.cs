@@ -67,12 +67,6 @@ namespace UnityEngine
             AudioListener.volume = 1f;
         }
 
-        /// <summary>Sends OnApplicationFocus(focused) to every MonoBehaviour, as the engine does when the window gains or loses focus.</summary>
-        public static void Focus(bool focused)
-        {
-            foreach (var c in Snapshot()) if (c is MonoBehaviour mb && mb.go.activeInHierarchy) Send(mb, "OnApplicationFocus", focused);
-        }
-
         internal static void Quit()
         {
             quitCancelled = false;

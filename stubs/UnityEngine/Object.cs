@@ -43,8 +43,6 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
-        public static void DontDestroyOnLoad(Object target) { }
-
         public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Instantiate(original, null); }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Instantiate(original, parent); }
@@ -124,8 +122,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
 
         public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.routine == routine); }
-
-        public void StopAllCoroutines() { Engine.StopCoroutines(this, c => true); }
     }
 
     /// <summary>Handle of a running coroutine; yielding it waits until it finishes.</summary>
