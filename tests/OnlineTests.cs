@@ -33,10 +33,10 @@ public class OnlineTests
             Assert.True(second.WaitFor("Replay.FetchNext() 2 / 2") >= 0, second.Output);
 
             // Whoever plays next waits past the turn time: the server's timeout reaches both sides.
-            int breaker = first.WaitFor(" to play"), after = first.WaitFor(" to play", accepted);
+            // "your turn" follows "to play" in the same frame on the side whose turn it is.
+            int after = first.WaitFor(" to play", accepted);
             Assert.True(after >= 0, first.Output);
-            string[] lines = first.Output.Split('\n');
-            HostProcess next = lines[after].Split(" to play")[0] == lines[breaker].Split(" to play")[0] ? first : second;
+            HostProcess next = first.WaitFor("[table] your turn", after, 5) >= 0 ? first : second;
             Assert.True(next.WaitFor("[table] your turn", next == first ? accepted : 0) >= 0, next.Output);
             foreach (var player in new[] { first, second })
                 Assert.True(player.WaitFor("TurnOutcome 3 True", 0, 60) >= 0, player.Output);
