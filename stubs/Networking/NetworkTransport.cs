@@ -3,6 +3,7 @@
 // (ConnectToNetworkPeer), and its events come from the relay behind IRelay.
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using UnityEngine.Networking.Types;
 
 namespace UnityEngine.Networking
@@ -101,7 +102,7 @@ namespace UnityEngine.Networking
             connectionId = channelId = receivedSize = 0;
             Host host = Find(hostId, out error);
             RelayPacket packet;
-            while (host != null && host.online && IRelay.Current.Receive(host.network, host.node, out packet))
+            while (host != null && host.online && Receive(host, out packet, out error))
             {
                 bool isNew = packet.type == NetworkEventType.ConnectEvent;
                 connectionId = ConnectionTo(host, packet.from, isNew);
@@ -182,13 +183,42 @@ namespace UnityEngine.Networking
         {
             if (host.online && (host.network != network || host.node != node))
                 GoOffline(host);
-            error = (byte)IRelay.Current.Open(network, node, Utility.GetAccessTokenForNetwork(network), asHost, out hostNode);
+            try
+            {
+                error = (byte)IRelay.Current.Open(network, node, Utility.GetAccessTokenForNetwork(network), asHost, out hostNode);
+            }
+            catch (HttpRequestException) // the relay cannot be reached
+            {
+                hostNode = default(NodeID);
+                error = (byte)NetworkError.Timeout;
+            }
             if (error != (byte)NetworkError.Ok)
                 return false;
             host.online = true;
             host.network = network;
             host.node = node;
             return true;
+        }
+
+        /// <summary>
+        /// The relay's next event for the host. A relay that cannot be reached ends the host's links:
+        /// false with a Timeout error, as the engine reports links that timed out.
+        /// </summary>
+        static bool Receive(Host host, out RelayPacket packet, out byte error)
+        {
+            error = (byte)NetworkError.Ok;
+            try
+            {
+                return IRelay.Current.Receive(host.network, host.node, out packet);
+            }
+            catch (HttpRequestException)
+            {
+                packet = default(RelayPacket);
+                error = (byte)NetworkError.Timeout;
+                host.online = false;
+                host.connections.Clear();
+                return false;
+            }
         }
 
         static void GoOffline(Host host)

@@ -13,12 +13,21 @@ namespace UnityEngine.Networking.Match
 
         public Uri baseUri { get; set; }
 
-        /// <summary>Also stores the creator's access token, as the engine does.</summary>
+        /// <summary>Also stores the creator's access token, as the engine does; fails if the service is unreachable.</summary>
         public void CreateMatch(string matchName, uint matchSize, bool matchAdvertise, string matchPassword,
             string publicClientAddress, string privateClientAddress, int eloScoreForMatch, int requestDomain,
             DataResponseDelegate<MatchInfo> callback)
         {
-            MatchInfo info = IRelay.Current.CreateMatch(matchName, matchAdvertise, matchPassword);
+            MatchInfo info;
+            try
+            {
+                info = IRelay.Current.CreateMatch(matchName, matchAdvertise, matchPassword);
+            }
+            catch (System.Net.Http.HttpRequestException e)
+            {
+                callback(false, e.Message, null);
+                return;
+            }
             Utility.SetAccessTokenForNetwork(info.networkId, info.accessToken);
             callback(true, string.Empty, info);
         }
