@@ -78,12 +78,13 @@ public class GameStateSerializer : MonoBehaviour
     }
 
     /// <summary>
-    /// Applies the loaded state here and sends it to the other side, which applies it on arrival.
+    /// Sends the loaded state to the other side as saved, which applies it on arrival, then applies
+    /// it here: applying turns its ball positions to world space.
     /// </summary>
     public void SendToClients()
     {
-        Apply(loaded);
         bufferedClient.Send(loaded);
+        Apply(loaded);
     }
 
     void Apply(GameStateResetMessage msg)

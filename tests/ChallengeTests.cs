@@ -28,6 +28,15 @@ public class ChallengeTests
         Assert.Equal(new[] { "No friends to challenge yet" }, FriendsListed());
     }
 
+    /// <summary>
+    /// The first line from the given one on that contains the text; all the output if none comes.
+    /// </summary>
+    static string Line(HostProcess player, string text, int from = 0)
+    {
+        int i = player.WaitFor(text, from);
+        return i < 0 ? player.Output : player.Output.Split('\n')[i];
+    }
+
     [Fact]
     public void AcceptedChallengeBringsBothPlayersIntoTheSameMatch()
     {
@@ -50,7 +59,26 @@ public class ChallengeTests
                 Assert.True(player.WaitFor("Challenge MatchStartInfo received: " + matchId) >= 0, player.Output);
                 Assert.True(player.WaitFor("[table] rack") >= 0, player.Output);
             }
-            Assert.True(challenger.WaitFor("[table] your turn") >= 0, challenger.Output);
+            int turn = challenger.WaitFor("[table] your turn");
+            Assert.True(turn >= 0, challenger.Output);
+
+            // Both quit after the break and accept the same challenge again: both tables show the host's saved balls.
+            challenger.Send("shot 0 1");
+            Assert.True(friend.WaitFor("Replay.FetchNext() 2 / 2") >= 0, friend.Output);
+            string saved = Line(challenger, "[table] balls", turn);
+            challenger.Send("quit");
+            friend.Send("quit");
+            using (var host = new HostProcess(server.Url, challenger.Prefs))
+            using (var guest = new HostProcess(server.Url, friend.Prefs))
+            {
+                foreach (var player in new[] { guest, host })
+                {
+                    Assert.True(player.WaitFor("Authenticated successfully") >= 0, player.Output);
+                    player.Send("press ChallengeAccepted " + matchId);
+                }
+                foreach (var player in new[] { host, guest })
+                    Assert.Equal(saved, Line(player, "[table] balls"));
+            }
         }
     }
 }

@@ -13,10 +13,16 @@ public sealed class HostProcess : IDisposable
 {
     readonly Process process;
     readonly List<string> lines = new List<string>();
-    readonly string prefs = Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N") + ".prefs");
+    readonly string prefs;
 
-    public HostProcess(string server)
+    public string Prefs { get { return prefs; } }
+
+    /// <summary>
+    /// A new player, or the one whose prefs file is given.
+    /// </summary>
+    public HostProcess(string server, string prefsFile = null)
     {
+        prefs = prefsFile ?? Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N") + ".prefs");
         var start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
         foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--prefs", prefs, "--server", server })
             start.ArgumentList.Add(arg);
