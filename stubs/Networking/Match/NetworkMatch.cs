@@ -48,12 +48,21 @@ namespace UnityEngine.Networking.Match
             callback(true, string.Empty, info);
         }
 
-        /// <summary>Advertised matches whose name contains the filter, one page of them.</summary>
+        /// <summary>Advertised matches whose name contains the filter, one page of them; fails if the service is unreachable.</summary>
         public void ListMatches(int startPageNumber, int resultPageSize, string matchNameFilter,
             bool filterOutPrivateMatchesFromResults, int eloScoreTarget, int requestDomain,
             DataResponseDelegate<List<MatchInfoSnapshot>> callback)
         {
-            List<MatchInfoSnapshot> all = IRelay.Current.ListMatches(matchNameFilter, filterOutPrivateMatchesFromResults);
+            List<MatchInfoSnapshot> all;
+            try
+            {
+                all = IRelay.Current.ListMatches(matchNameFilter, filterOutPrivateMatchesFromResults);
+            }
+            catch (System.Net.Http.HttpRequestException e)
+            {
+                callback(false, e.Message, null);
+                return;
+            }
             int start = Math.Min(startPageNumber * resultPageSize, all.Count);
             callback(true, string.Empty, all.GetRange(start, Math.Min(resultPageSize, all.Count - start)));
         }
