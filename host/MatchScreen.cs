@@ -11,10 +11,11 @@ using UnityEngine.UI;
 public static class MatchScreen
 {
     public const float HalfWidth = 10f, HalfHeight = 5f, BallRadius = 0.25f;
-    const int billiard = 8, cueball = 9, pocketed = 10;
+    const int billiard = 8, cueball = 9, pocketed = 10, ballReturn = 11;
 
     /// <summary>
-    /// The project's layer settings: pocketed balls leave the table and collide with nothing.
+    /// The project's layer settings: pocketed balls leave the table and meet nothing but the ball
+    /// return, which balls on the table do not meet.
     /// </summary>
     public static void DefineLayers()
     {
@@ -23,6 +24,8 @@ public static class MatchScreen
         LayerMask.DefineLayer(pocketed, "Pocketed");
         foreach (int layer in new[] { 0, billiard, cueball, pocketed })
             Physics2D.IgnoreLayerCollision(pocketed, layer, true);
+        Physics2D.IgnoreLayerCollision(ballReturn, billiard, true);
+        Physics2D.IgnoreLayerCollision(ballReturn, cueball, true);
     }
 
     public static GameObject Build()
@@ -179,7 +182,21 @@ public static class MatchScreen
             bottom.isTrigger = true;
             bottom.radius = 0.2f;
             bottom.gameObject.AddComponent<BottomOfPocket>();
+            // The ball return behind the pocket pulls a pocketed ball off the table to its stopper.
+            var pull = Trigger(pocket, "BallReturn", 1.5f);
+            pull.transform.position = pocket.transform.position + (Vector3)p.normalized;
+            pull.AddComponent<ConstantPull>();
+            Trigger(pull, "BallStopper", 0.05f).AddComponent<BallStopper>();
         }
+    }
+
+    static GameObject Trigger(GameObject parent, string name, float radius)
+    {
+        var trigger = global::Build.Child<CircleCollider2D>(parent, name);
+        trigger.gameObject.layer = ballReturn;
+        trigger.isTrigger = true;
+        trigger.radius = radius;
+        return trigger.gameObject;
     }
 
     /// <summary>
