@@ -103,12 +103,18 @@ public class Commands
     }
 
     /// <summary>
-    /// Like a click on a button whose listener is the handler: the newest active script that has a
-    /// public method of that name and arity is the one on top.
+    /// Like a click on a button whose listener is the handler: a script of the screen or popup on top
+    /// that has a public method of that name and arity. The persistent root answers only what a menu
+    /// button asks of ScreenManager (PushScene, PushPopup) and what a platform calls (ChallengeAccepted).
     /// </summary>
     static void Press(string method, string[] args)
     {
-        foreach (var script in Object.FindObjectsOfType<MonoBehaviour>().Reverse())
+        IceEngine.ScreenManager manager = IceEngine.ScreenManager.Instance;
+        IceEngine.GameScreen top = manager.PeekScene();
+        MonoBehaviour[] scripts = method == "PushScene" || method == "PushPopup" || method == "ChallengeAccepted"
+            ? manager.GetComponents<MonoBehaviour>()
+            : top == null ? new MonoBehaviour[0] : top.GetComponentsInChildren<MonoBehaviour>();
+        foreach (var script in scripts.Reverse())
         {
             foreach (MethodInfo m in script.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
             {

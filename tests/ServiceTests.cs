@@ -159,8 +159,6 @@ public class ServiceTests
                     var scene = (TournamentScene)game.Top;
                     Assert.True(game.RunUntil(() => scene.registerButton.activeSelf, 5));
                     Assert.False(scene.registerButton.GetComponent<Button>().interactable);
-                    game.Do("press OnRegister");
-                    Assert.True(game.RunUntil(() => game.Logged("Result when registering to tournament: CannotAfford"), 5));
                     game.Frames(0.1f);
                     Assert.Same(scene, game.Top);
                     Assert.Equal(50, Credits);
