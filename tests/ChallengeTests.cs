@@ -13,6 +13,8 @@ public class ChallengeTests
         {
             Steamworks.SteamFriends.SetFriends(friends);
             game.Frames(2.5f);
+            // No game server: the player closes the Connecting popup.
+            game.Do("press CancelButtonHandler");
             game.Do("press OnChallengeFriend");
             var scene = Assert.IsType<ChallengeScene>(game.Top);
             // The list is rebuilt every three seconds without doubling.

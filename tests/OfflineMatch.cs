@@ -19,6 +19,8 @@ public sealed class OfflineMatch : IDisposable
     public OfflineMatch(string mode = "OnTwoPlayer")
     {
         Game.Frames(2.5f);
+        // No game server: the player closes the Connecting popup.
+        Game.Do("press CancelButtonHandler");
         Game.Do("press OnPlayOffline");
         Game.Do("press " + mode);
         Rules = Object.FindObjectOfType<RuleMachine>();

@@ -65,6 +65,8 @@ public class SettingsTests
                 Assert.Equal(1, QualitySettings.GetQualityLevel());
                 Assert.Equal("Englanti", Translate.String("English"));
 
+                // No game server: the player closes the Connecting popup.
+                game.Do("press CancelButtonHandler");
                 game.Do("press OnPlayOffline");
                 game.Do("press OnTwoPlayer");
                 Assert.All(Object.FindObjectsOfType<Aiming>(), a => Assert.Equal(1.25f, a.sensitivity));
