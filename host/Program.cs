@@ -22,6 +22,7 @@ public static class Program
             return 2;
         }
         options.Apply();
+        AudioSource.Started = source => Console.WriteLine("[sound] " + source.clip.name);
         Scenes.Register();
         Scenes.CreateRoot();
         IceEngine.ScreenManager.Instance.PushScene("SplashScene");

@@ -24,14 +24,17 @@ public static class Scenes
     }
 
     /// <summary>
-    /// The first scene's persistent object, the one ScreenManager.Instance.gameObject is.
+    /// The first scene's persistent object, the one ScreenManager.Instance.gameObject is. It wakes once
+    /// SoundManager's inspector field holds the music, as a loaded scene's scripts find theirs set.
     /// </summary>
     public static GameObject CreateRoot()
     {
         var root = new GameObject("Root");
+        root.SetActive(false);
         root.AddComponent<TranslateLoader>();
         root.AddComponent<ScreenManager>();
-        root.AddComponent<SoundManager>();
+        root.AddComponent<SoundManager>().music = Resources.Load<AudioClip>("Sounds/Music");
+        root.SetActive(true);
         root.AddComponent<SoundLoader>();
         root.AddComponent<PersistedSettings>();
         root.AddComponent<AuthenticatedHTTPs>();

@@ -19,7 +19,14 @@ namespace UnityEngine
             }
         }
 
-        public void Play() { startedAt = isActiveAndEnabled ? Time.timeAsDouble : -1; }
+        /// <summary>Host side: told of every sound that starts.</summary>
+        public static System.Action<AudioSource> Started;
+
+        public void Play()
+        {
+            startedAt = isActiveAndEnabled ? Time.timeAsDouble : -1;
+            if (startedAt >= 0 && clip != null) Started?.Invoke(this);
+        }
         public void Stop() { startedAt = -1; }
 
         internal override void EngineEnable() { if (playOnAwake && clip != null) Play(); }
