@@ -97,6 +97,6 @@ public class DevScene : GameScreen
     }
     public void OnActivateGooglePlay()
     {
-        FindObjectOfType<Game>().gameObject.AddComponent<GooglePlayNameSetter>();
+        FindObjectOfType<Game>().gameObject.AddComponent<GooglePlayNameSetter>().CheckNameFromGooglePlay();
     }
 }

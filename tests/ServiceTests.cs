@@ -339,7 +339,6 @@ public class ServiceTests
                 Assert.NotEqual("Jane Player", WELTADORServer.Instance.userInfo.Nickname);
                 game.Do("press PushScene DevScene");
                 game.Do("press OnActivateGooglePlay");
-                game.Do("press CheckNameFromGooglePlay");
                 Assert.True(game.RunUntil(() => WELTADORServer.Instance.userInfo.Nickname == "Jane Player", 5));
                 Assert.Equal("Jane Player", Get(server, Stored(), "user").GetProperty("nickname").GetString());
             }
