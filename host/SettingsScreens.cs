@@ -26,8 +26,9 @@ public static class SettingsScreens
 
     /// <summary>
     /// One part per setting. The screen is made under the persistent root, as the game's settings
-    /// panel is a child of the ScreenManager object: its parts find PersistedSettings among their
-    /// parents. Buttons are named for the click action.
+    /// panel is a child of the ScreenManager object, and holds its own PersistedSettings, which its
+    /// parts find among their parents; closing it makes the root's re-apply the stored values.
+    /// Buttons are named for the click action.
     /// </summary>
     static GameObject Settings()
     {
@@ -47,18 +48,9 @@ public static class SettingsScreens
         Radio(go, Setting.AIM_ASSIST_LINE, "AimLineNone", "AimLineShort", "AimLineLong");
         Increaser(go, "AspectRatio", Setting.ASPECT_RATIO);
         Increaser(go, "Resolution", Setting.RESOLUTION);
-        // Made last, so it starts after the parts: they hear the values as the game's panel does
-        // at the start of the game.
-        go.AddComponent<SettingsRestorer>();
+        // Made last, so it starts after the parts: they hear the values it restores.
+        go.AddComponent<PersistedSettings>();
         return go;
-    }
-
-    class SettingsRestorer : MonoBehaviour
-    {
-        void Start()
-        {
-            GetComponentInParent<PersistedSettings>().RestoreSettings();
-        }
     }
 
     static void Slider(GameObject parent, string name, Setting setting)
