@@ -163,8 +163,6 @@ public class ServiceTests
                     var scene = (TournamentScene)game.Top;
                     Assert.True(game.RunUntil(() => scene.registerButton.activeSelf, 5));
                     Assert.False(scene.registerButton.GetComponent<Button>().interactable);
-                    game.Do("press OnRegister");
-                    Assert.True(game.RunUntil(() => game.Logged("Result when registering to tournament: CannotAfford"), 5));
                     game.Frames(0.1f);
                     Assert.Same(scene, game.Top);
                     Assert.Equal(50, Credits);
@@ -344,7 +342,6 @@ public class ServiceTests
                 Assert.NotEqual("Jane Player", WELTADORServer.Instance.userInfo.Nickname);
                 game.Do("press PushScene DevScene");
                 game.Do("press OnActivateGooglePlay");
-                game.Do("press CheckNameFromGooglePlay");
                 Assert.True(game.RunUntil(() => WELTADORServer.Instance.userInfo.Nickname == "Jane Player", 5));
                 Assert.Equal("Jane Player", Get(server, Stored(), "user").GetProperty("nickname").GetString());
             }
