@@ -95,6 +95,8 @@ public sealed class GameRunner : IDisposable
 
     public void Dispose()
     {
+        // The game closes: its network links end with it.
+        UnityEngine.Networking.NetworkTransport.Shutdown();
         Debug.Sink = Console.WriteLine;
         Engine.Reset();
     }
