@@ -78,8 +78,7 @@ public class GameStateSerializer : MonoBehaviour
     }
 
     /// <summary>
-    /// Sends the loaded state to the other side as saved, which applies it on arrival, then applies
-    /// it here: applying turns its ball positions to world space.
+    /// Sends the loaded state to the other side, which applies it on arrival, then applies it here.
     /// </summary>
     public void SendToClients()
     {

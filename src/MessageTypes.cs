@@ -246,7 +246,7 @@ public class GameStateResetMessage : MessageTyped {
         writer.Write(matchId);
     }
 
-    public class BallData {
+    public struct BallData {
         public int number;
         public Vector3 pos;
         public bool pocketed;

@@ -661,7 +661,8 @@ public class MovementRecorder : MonoBehaviour
             var d = msg.arr[i];
             if (d.number < 0 || d.number >= ballStats.Length)
                 continue;
-            // d is the message's own BallData, so the message array is left in world space.
+            // d is a struct copy, so converting its position here leaves the message array in
+            // table space.
             table.ToWorld(ref d.pos);
             var b = ballStats[d.number];
             b.transform.position = d.pos;
