@@ -80,6 +80,14 @@ public class ChallengeTests
                 }
                 foreach (var player in new[] { host, guest })
                     Assert.Equal(saved, Line(player, "[table] balls"));
+                // The resumed match goes on: the player to play shoots and both show the shot's outcome.
+                HostProcess shooter = host.WaitFor("[table] your turn", 0, 5) >= 0 ? host : guest;
+                Assert.True(shooter.WaitFor("[table] your turn") >= 0, shooter.Output);
+                shooter.Send("shot 200 0.8");
+                Assert.True(shooter.WaitFor("Reply from MatchSendTurn: ReplayAccepted") >= 0, shooter.Output);
+                int[] outcome = { host.WaitFor("TurnOutcome 2"), guest.WaitFor("TurnOutcome 2") };
+                Assert.True(outcome.Min() >= 0, host.Output + "\n" + guest.Output);
+                Assert.Equal(Line(host, "[table] balls", outcome[0]), Line(guest, "[table] balls", outcome[1]));
             }
         }
     }

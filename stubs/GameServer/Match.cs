@@ -25,9 +25,11 @@ class Match
 
     static DateTime Now => DateTime.UtcNow;
 
+    /// <summary>Sets the state; the host reports waiting once on each entry, so that restarts the turn count and clock.</summary>
     public int SetState(MatchState s)
     {
         if (!Store.Final(State)) State = s;
+        if (State == MatchState.WaitingOpponent) (turn, deadline, timeoutAsked) = (1, null, -1);
         if (State == MatchState.ActivelyPlaying && deadline == null) deadline = Now.AddSeconds(Store.TurnSeconds);
         return (int)State;
     }
