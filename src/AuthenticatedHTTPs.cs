@@ -375,7 +375,11 @@ class AuthenticatedHTTPs : MonoBehaviour {
             activity.printed = true;
         }
 
-        // Min and Max throw on an empty sequence, so this needs at least one logged request.
+        // With no logged request there is no span to total, so the log stays empty.
+        if (activityLog.Count == 0)
+        {
+            return log;
+        }
         var start = activityLog.Min(a => a.startTime);
         var end = activityLog.Max(a => a.endTime);
         log += InSecs(start, end);

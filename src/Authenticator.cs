@@ -25,6 +25,7 @@ class Authenticator : MonoBehaviour {
     public delegate void StateChange();
     StateChange OnAuthorized;
     bool IsConnecting;
+    const float loginRetrySeconds = 5f;
 
     void Awake()
     {
@@ -81,8 +82,8 @@ class Authenticator : MonoBehaviour {
 		if (IsConnecting) {
 			return;
 		}
-		// IsConnecting is set before the offline check and never cleared, so after going offline,
-		// later calls do nothing.
+		// IsConnecting is set before the offline check and cleared only when registration fails,
+		// so after going offline, later calls do nothing.
 		IsConnecting = true;
 
         IGameClient gameClient = FindObjectOfType<IGameClient>();
@@ -142,6 +143,12 @@ class Authenticator : MonoBehaviour {
             PlayerPrefs.SetString(GetPasswordPref(), password);
             StartCoroutine(Login(userId, password));
         }
+        else
+        {
+            // A later StartConnecting tries again.
+            Debug.LogWarning("Registration failed");
+            IsConnecting = false;
+        }
     }
 
     private void FBLoggedIn(string userId, string accessToken)
@@ -163,7 +170,9 @@ class Authenticator : MonoBehaviour {
         yield return StartCoroutine(serv.Login(userId, accessToken));
         if (!serv.IsLoggedIn())
         {
-            // login failed, or server doesn't yet know about new account, so try again
+            // login failed, or server doesn't yet know about new account, so try again after a while
+            Debug.LogWarning("Login failed, trying again in " + loginRetrySeconds + " seconds");
+            yield return new WaitForSeconds(loginRetrySeconds);
             StartCoroutine(Login(userId, accessToken));
             yield break;
         }

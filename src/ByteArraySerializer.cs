@@ -218,13 +218,13 @@ public class ByteArraySerializer {
 		int itemCount = list.Count;
 		if(itemCount > short.MaxValue)
 			throw new ArgumentException("Lists can't have more than "+short.MaxValue+" items");
-		// The count prefix is 2 bytes. Items are sized with the object sizer, which throws for
-		// float elements because a boxed float has no fields.
+		// The count prefix is 2 bytes. Float items take 4 bytes each, as SerializeList writes them;
+		// other items are sized with the object sizer.
 		int result = 2; //first is the amount of items
 		
 		//then each item
 		for(int i = 0; i < itemCount; i++) {
-			result += GetByteArrayLength(list[i]);
+			result += list[i] is float ? 4 : GetByteArrayLength(list[i]);
 		}
 		return result;
 	}
@@ -321,6 +321,7 @@ public class ByteArraySerializer {
 			throw new ArgumentOutOfRangeException("itemCount", "List item count "+itemCount+" exceeds the remaining data");
 		Type listType = listField.FieldType.GetFirstGenericArgument();
 		if(listType == typeof(float)) {
+			list.Clear();
 			for(int i = 0; i < itemCount; i++) {
 				list.Add(BitConverter.ToSingle(arr, idx));
 				idx += 4;

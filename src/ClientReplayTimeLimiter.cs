@@ -48,10 +48,10 @@ public class ClientReplayTimeLimiter : MonoBehaviour {
     void Update() {
         FullTurnRecord r = replay.current;
 
-        // It still runs the time check below this frame after turning itself off.
         if (r.TurnTimerStarted) {
             //Host's replay time is already up--don't break for client anymore
             enabled = false;
+            return;
         }
 
         // The time counts from when recording was done, in unscaled seconds, so the game time

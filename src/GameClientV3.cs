@@ -468,7 +468,7 @@ public class GameClientV3 : IGameClient {
 				return 1;
 			}
 		} else {
-			if (isHost) {
+			if (isHost == isMine) {
 				return 0;
 			} else {
 				return 1;

@@ -58,7 +58,7 @@ public class GameStateSerializer : MonoBehaviour
     }
 
     /// <summary>
-    /// Stores the ball positions, rule state, the player to shoot next and their colour.
+    /// Stores the ball positions, rule state, the player to shoot next and the left player's colour.
     /// </summary>
     public void SerializeState()
     {
@@ -66,7 +66,7 @@ public class GameStateSerializer : MonoBehaviour
         byte player = outcome.nextPlayerIndex;
         GameStateResetMessage msg = new GameStateResetMessage() {
             arr = movementRecorder.GetBallData(),
-            colorForLeftPlayer = ruleMachine.state == RuleMachine.State.ColorDecided ? ruleMachine.players[player].type : (BallType.Type?)null,
+            colorForLeftPlayer = ruleMachine.state == RuleMachine.State.ColorDecided ? ruleMachine.players[0].type : (BallType.Type?)null,
             gameState = ruleMachine.state,
             ballInHand = outcome.BallInHand,
             currentPlayerIndex = player,

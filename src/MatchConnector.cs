@@ -92,6 +92,7 @@ public class MatchConnector : MonoBehaviour {
             ScreenManager.Instance.PopAllActivePopups();
             ScreenManager.Instance.PopScene();
             ScreenManager.Instance.PushScene("IngameScene", true, false);
+            return;
         }
 
         if (gameEndedSuccessfully) {

@@ -115,7 +115,9 @@ public class MatchConnectorClient : MonoBehaviour
             return;
         }
         
+		replyReceivedFromMatchConnector = true;
 		if (success) {
+			roomNeverFound = false;
 			// Only now does the id count as joined, which lets a later call with the same id skip
 			// JoinMatch.
 			latestSuccessfullyJoined = latestTryingToJoin;
@@ -199,7 +201,7 @@ public class MatchConnectorClient : MonoBehaviour
 	}
     
     void OnDestroy() {
-        // Counts sessions where the flag says a reply arrived but the room was never found.
+        // Counts sessions where the matchmaker replied but no join succeeded.
         if(replyReceivedFromMatchConnector && roomNeverFound) {
             AnalyticsPool.Event(AnalyticsEvents.MatchClientNeverFoundRoom);
         }

@@ -451,7 +451,7 @@ public class Replay : MonoBehaviour {
 		float angle = posDiff.magnitude /ballCircumference * 360.0f;
 		tmpVec3.Set(posDiff.y, -posDiff.x, 0);
 		tmpVec3.Normalize();
-		t.Rotate(tmpVec3, angle);
+		t.Rotate(tmpVec3, angle, Space.World);
 		return t.rotation;
 	}
 

@@ -539,7 +539,7 @@ public class RuleMachine : MonoBehaviour
         // A null colour means colours were still open when the state was saved.
         if(earlierGameState.colorForLeftPlayer != null)
         { 
-            DecideColors((BallType.Type) earlierGameState.colorForLeftPlayer, (int) earlierGameState.currentPlayerIndex);
+            DecideColors((BallType.Type) earlierGameState.colorForLeftPlayer, 0);
             gameState.ColorDecided((BallType.Type) earlierGameState.colorForLeftPlayer);
         }
 

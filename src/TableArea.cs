@@ -63,11 +63,11 @@ public class TableArea : MonoBehaviour {
     }
 
     public float GetHalfWidth() {
-        return tableArea.height;
+        return tableArea.width / 2f;
     }
 
     public float GetHalfHeight() {
-        return tableArea.width;
+        return tableArea.height / 2f;
     }
 
     /// <summary>

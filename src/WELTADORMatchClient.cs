@@ -41,14 +41,15 @@ public class WELTADORMatchClient : MonoBehaviour{
 	}
 
 	public void Send(MessageTyped msg) {
-		NetworkWriter writer = WrapWithWriter(msg);
+		// A copy, as a lagged send outlives the next message written into the shared writer.
+		byte[] arr = WrapWithWriter(msg).ToArray();
 		// Type 202 is the replay message; it goes through the turn endpoint so the server can
 		// accept or reject it.
 		if (msg.messageType == 202) {  // replay data
 			ByteMessage bMsg = (ByteMessage)msg;
-			StartCoroutine(SendTurn(writer.AsArray(), writer.Position, bMsg.RelatedRecord));
+			StartCoroutine(SendTurn(arr, arr.Length, bMsg.RelatedRecord));
 		} else {
-			StartCoroutine(SendRegular(writer.AsArray(), writer.Position));
+			StartCoroutine(SendRegular(arr, arr.Length));
 		}
 	}
 

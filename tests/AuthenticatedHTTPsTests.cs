@@ -31,30 +31,42 @@ public class AuthenticatedHTTPsTests
         return result;
     }
 
+    /// <summary>
+    /// A web server on the port that answers the page at the path with its text and status 200,
+    /// and every other request with the status given and "no such page".
+    /// </summary>
+    internal static HttpListener Serve(int port, string path, string text, int otherStatus)
+    {
+        var listener = new HttpListener();
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        new Thread(() =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext c;
+                try { c = listener.GetContext(); } catch (HttpListenerException) { return; }
+                bool found = c.Request.Url.AbsolutePath == path;
+                c.Response.StatusCode = found ? 200 : otherStatus;
+                byte[] body = Encoding.UTF8.GetBytes(found ? text : "no such page");
+                c.Response.OutputStream.Write(body, 0, body.Length);
+                c.Response.Close();
+            }
+        }) { IsBackground = true }.Start();
+        return listener;
+    }
+
     [Fact]
     public void AnswersErrorsAndGivingUp()
     {
-        using (var listener = new HttpListener())
+        int port = ServerProcess.FreePort();
+        using (var listener = Serve(port, "/api/hello", "hello", 404))
         using (var game = new GameRunner { Paced = true })
         {
-            int port = ServerProcess.FreePort();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext c;
-                    try { c = listener.GetContext(); } catch (HttpListenerException) { return; }
-                    bool found = c.Request.Url.AbsolutePath == "/api/hello";
-                    c.Response.StatusCode = found ? 200 : 404;
-                    byte[] body = Encoding.UTF8.GetBytes(found ? "hello" : "no such page");
-                    c.Response.OutputStream.Write(body, 0, body.Length);
-                    c.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
             var http = new GameObject("http").AddComponent<AuthenticatedHTTPs>();
             string server = "http://127.0.0.1:" + port + "/api/";
+            // Nothing has been asked yet: the log is empty.
+            Assert.Equal(string.Empty, http.GetActivityLog());
 
             Assert.Equal("hello", Get(game, http, server + "hello?x=1"));
 

@@ -96,4 +96,14 @@ public class OfflineMatchTests
             Assert.True(playing());
         }
     }
+
+    [Fact]
+    public void TableAreaGivesHalfTheTableSize()
+    {
+        using (var match = new OfflineMatch())
+        {
+            Assert.Equal(MatchScreen.HalfWidth, IngameScene.fullTableArea.GetHalfWidth(), 3);
+            Assert.Equal(MatchScreen.HalfHeight, IngameScene.fullTableArea.GetHalfHeight(), 3);
+        }
+    }
 }

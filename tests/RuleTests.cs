@@ -123,4 +123,18 @@ public class RuleTests
             Assert.Equal(scratch, outcome.winningPlayerIndex != shooter);
         }
     }
+
+    /// <summary>
+    /// A saved state names the left player's colour; whoever is to play, the left player gets it.
+    /// </summary>
+    [Fact]
+    public void ReloadedStateGivesTheSavedColourToTheLeftPlayer()
+    {
+        using (var match = new OfflineMatch())
+        {
+            match.Rules.LoadGameState(new GameStateResetMessage { colorForLeftPlayer = BallType.Type.Solid, gameState = RuleMachine.State.ColorDecided, currentPlayerIndex = 1 });
+            Assert.Equal(BallType.Type.Solid, match.Rules.GetPlayer(0).type);
+            Assert.Equal(BallType.Type.Striped, match.Rules.GetPlayer(1).type);
+        }
+    }
 }

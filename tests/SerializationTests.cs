@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -48,6 +49,27 @@ public class SerializationTests
         Assert.Equal("Vuoro vaihtuu – ä", copy.outcome.Msg);
         Assert.True(copy.outcome.ServerWon());
         Assert.Equal(new Vector2(0.3f, 0.4f), copy.outcome.nextCueBallPos);
+    }
+
+    /// <summary>
+    /// A body with a float list, which the serializer writes as 4 bytes an item.
+    /// </summary>
+    public class FloatSeries
+    {
+        public short id;
+        public List<float> values = new List<float>();
+    }
+
+    [Fact]
+    public void FloatListIsSizedAsItIsWritten()
+    {
+        var series = new FloatSeries { id = 4, values = { 0.5f, -2f } };
+        int length = ByteArraySerializer.GetByteArrayLength(series);
+        var bytes = new byte[length];
+        Assert.Equal(length, ByteArraySerializer.Serialize(series, bytes, 0));
+        var copy = new FloatSeries();
+        ByteArraySerializer.Deserialize(copy, bytes, 0);
+        Assert.Equal(new[] { 0.5f, -2f }, copy.values);
     }
 
     static T RoundTrip<T>(T msg) where T : MessageBase, new()

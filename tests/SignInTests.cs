@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using IceEngine;
 using UnityEngine;
 using Xunit;
@@ -51,6 +52,44 @@ public class SignInTests
         finally
         {
             server?.Dispose();
+            File.Delete(prefs);
+        }
+    }
+
+    /// <summary>
+    /// A server that answers the ping and refuses every account: a failed registration is tried again
+    /// when the menu next needs the server; a refused login is tried again after a wait.
+    /// </summary>
+    [Fact]
+    public void RefusedSignInIsReportedAndTriedAgainLater()
+    {
+        string prefs = GameRunner.TempPrefs();
+        int port = ServerProcess.FreePort();
+        try
+        {
+            using (AuthenticatedHTTPsTests.Serve(port, "/api/ping", "pong", 400))
+            {
+                using (var game = new GameRunner("http://127.0.0.1:" + port, prefs) { Paced = true })
+                {
+                    Assert.True(game.RunUntil(() => game.Logged("Registration failed"), 10));
+                    game.Do("press CancelButtonHandler");
+                    game.Do("press OnPlayOffline");
+                    game.Do("back");
+                    Assert.True(game.RunUntil(() => game.Log.Count(l => l.StartsWith("registering at")) == 2, 10));
+                }
+                using (var game = new GameRunner("http://127.0.0.1:" + port, prefs) { Paced = true })
+                {
+                    PlayerPrefs.SetString(Authenticator.GetUserNamePref(), "player");
+                    PlayerPrefs.SetString(Authenticator.GetPasswordPref(), "forgotten");
+                    Assert.True(game.RunUntil(() => game.Logged("Login failed, trying again"), 10));
+                    game.Frames(2);
+                    Assert.Equal(1, game.Log.Count(l => l.StartsWith("logging in to")));
+                    Assert.False(game.Logged("registering at"));
+                }
+            }
+        }
+        finally
+        {
             File.Delete(prefs);
         }
     }

@@ -15,6 +15,9 @@ namespace UnityEngine.Networking
         /// <summary>The internal buffer; only the first Position bytes are written data.</summary>
         public byte[] AsArray() { return buffer; }
 
+        /// <summary>A copy of the written bytes.</summary>
+        public byte[] ToArray() { return buffer.AsSpan(0, Position).ToArray(); }
+
         public void SeekZero() { Position = 0; }
 
         Span<byte> Take(int count)

@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.Transform and RectTransform: the parent/child hierarchy with local and
-// world position, rotation and scale.
+// world position, rotation and scale, and the Space a rotation is given in.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -63,8 +63,12 @@ namespace UnityEngine
 
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-        /// <summary>Rotates about the axis in local space.</summary>
-        public void Rotate(Vector3 axis, float angle) { localRot = localRot * Quaternion.AngleAxis(angle, axis); }
+        /// <summary>Rotates about the axis in local space, or in world space with Space.World.</summary>
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
+        {
+            if (relativeTo == Space.World) rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+            else localRot = localRot * Quaternion.AngleAxis(angle, axis);
+        }
 
         public Transform parent { get { return parentT; } set { SetParent(value, true); } }
 
@@ -95,6 +99,8 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     }
+
+    public enum Space { World, Self }
 
     public class RectTransform : Transform
     {
