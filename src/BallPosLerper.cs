@@ -24,7 +24,7 @@ public class BallPosLerper : MonoBehaviour
 
 		if (isMine) {
 			gameState.OnNetworkStarted += delegate (GameObject versionRoot) {
-				syncer = new ValueSyncer<Vector3>(200, versionRoot.GetComponent<IBufferedClient>());
+				syncer = new ValueSyncer<Vector3>(PoolMsgType.CueBallMove, versionRoot.GetComponent<IBufferedClient>());
 			};
 		}
 				
@@ -34,7 +34,7 @@ public class BallPosLerper : MonoBehaviour
 			IBufferedClient client = versionRoot.GetComponent<IBufferedClient>();
 			gameState.OnPlayersConnected += () => {
 				if (!isMine) {
-					client.RegisterHandler(200, OnDeserialize);
+					client.RegisterHandler(PoolMsgType.CueBallMove, OnDeserialize);
 				}
 				// Smoothing stays off until the first remote position arrives in OnDeserialize.
 				active = false;

@@ -65,12 +65,12 @@ public class MatchConnectorClient : MonoBehaviour
 		
 		eventsRegistered = true;
 		
-		bufferedClient.RegisterHandler(4, OnClientConnect);
-		bufferedClient.RegisterHandler(6, Reconnect);
-		bufferedClient.RegisterHandler(5, Reconnect);
+		bufferedClient.RegisterHandler(PoolMsgType.MatchConnectUNET, OnClientConnect);
+		bufferedClient.RegisterHandler(PoolMsgType.MatchError, Reconnect);
+		bufferedClient.RegisterHandler(PoolMsgType.MatchDisconnect, Reconnect);
         // A stale link is dropped before rejoining so the old host connection does not linger
         // alongside the new one.
-        bufferedClient.RegisterHandler(7, msg => {
+        bufferedClient.RegisterHandler(PoolMsgType.StaleConnection, msg => {
 	        Debug.LogWarning("Reconnecting because of stale connection");
 	        bufferedClient.Disconnect();
 	        Reconnect(msg);

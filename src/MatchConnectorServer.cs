@@ -227,15 +227,15 @@ public class MatchConnectorServer : MonoBehaviour
             RetryHosting();
         };
 
-		bufferedClient.RegisterHandler(4, OnServerConnect);
+		bufferedClient.RegisterHandler(PoolMsgType.MatchConnectUNET, OnServerConnect);
         
         // all these are server-side error or disconnect handlers
-		bufferedClient.RegisterHandler(6, reconnect);
-		bufferedClient.RegisterHandler(3, reconnect);
-		bufferedClient.RegisterHandler(5, reconnect);
-		bufferedClient.RegisterHandler(2, reconnect);
+		bufferedClient.RegisterHandler(PoolMsgType.MatchError, reconnect);
+		bufferedClient.RegisterHandler(PoolMsgType.RelayError, reconnect);
+		bufferedClient.RegisterHandler(PoolMsgType.MatchDisconnect, reconnect);
+		bufferedClient.RegisterHandler(PoolMsgType.RelayDisconnect, reconnect);
         
-        bufferedClient.RegisterHandler(7, msg => {
+        bufferedClient.RegisterHandler(PoolMsgType.StaleConnection, msg => {
 	        Debug.LogWarning("Reconnecting because of stale connection");
             reconnect(msg);
         });

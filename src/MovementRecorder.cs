@@ -142,8 +142,8 @@ public class MovementRecorder : MonoBehaviour
             frameCounter = 0;
         };
 
-        bufferedClient.RegisterHandler(202, OnDeserializeTurn);
-        bufferedClient.RegisterHandler(203, OnDeserializePosSync);
+        bufferedClient.RegisterHandler(PoolMsgType.TurnRecording, OnDeserializeTurn);
+        bufferedClient.RegisterHandler(PoolMsgType.FullPosSync, OnDeserializePosSync);
     }
 
 
@@ -221,8 +221,8 @@ public class MovementRecorder : MonoBehaviour
             frameCounter = 0;
         };
 
-        bufferedClient.RegisterHandler(202, OnDeserializeTurn);
-        bufferedClient.RegisterHandler(203, OnDeserializePosSync);
+        bufferedClient.RegisterHandler(PoolMsgType.TurnRecording, OnDeserializeTurn);
+        bufferedClient.RegisterHandler(PoolMsgType.FullPosSync, OnDeserializePosSync);
     }
 
     private void AwakeMaster()
@@ -295,7 +295,7 @@ public class MovementRecorder : MonoBehaviour
     public void Transfer()
     {
         var data = fullTurnRecord.Serialize();
-        bufferedClient.Send(new ByteMessage() { b = data, messageType = 202, RelatedRecord = fullTurnRecord });
+        bufferedClient.Send(new ByteMessage() { b = data, messageType = PoolMsgType.TurnRecording, RelatedRecord = fullTurnRecord });
     }
 
     /// <summary>
@@ -558,7 +558,7 @@ public class MovementRecorder : MonoBehaviour
         return new VecArrMessage()
         {
             arr = vecs,
-            messageType = 203
+            messageType = PoolMsgType.FullPosSync
         };
     }
 

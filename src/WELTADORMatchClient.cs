@@ -45,7 +45,7 @@ public class WELTADORMatchClient : MonoBehaviour{
 		byte[] arr = WrapWithWriter(msg).ToArray();
 		// Type 202 is the replay message; it goes through the turn endpoint so the server can
 		// accept or reject it.
-		if (msg.messageType == 202) {  // replay data
+		if (msg.messageType == PoolMsgType.TurnRecording) {  // replay data
 			ByteMessage bMsg = (ByteMessage)msg;
 			StartCoroutine(SendTurn(arr, arr.Length, bMsg.RelatedRecord));
 		} else {
