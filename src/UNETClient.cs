@@ -167,7 +167,7 @@ public class UNETClient : MonoBehaviour
         do
         {
             recData = NetworkTransport.ReceiveFromHost(hostId, out connectionIdTemp, out channelId, receiveBuffer, receiveBuffer.Length, out dataSize, out error);
-            if (error != 0)
+            if (error != (byte)NetworkError.Ok)
             {
                 Debug.LogWarning("Error while receiving network message: " + (NetworkError)error);
                 connectionId = -1;

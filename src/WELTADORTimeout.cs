@@ -64,7 +64,7 @@ public class WELTADORTimeout : MonoBehaviour {
         else
             record.outcome.nextCueBallPos = ruleMachine.GetFreePositionFromTable();
 
-        record.outcome.nextPlayerIndex = (byte)((record.outcome.currentPlayerIndex == 0) ? 1 : 0);
+        record.outcome.nextPlayerIndex = (record.outcome.currentPlayerIndex == server) ? client : server;
         Debug.Log(record.outcome.currentPlayerIndex + " -> " + record.outcome.nextPlayerIndex);
         record.outcome.BallInHand = true;
         // Converted last, because both position sources above are in world space.
