@@ -363,16 +363,16 @@ class AuthenticatedHTTPs : MonoBehaviour {
         string log = string.Empty;
         // Each entry is printed only once, but the closing total below spans every entry, printed
         // or not.
-        foreach (var activity in activityLog.Where(ac => !ac.printed))
+        foreach (var entry in activityLog.Where(ac => !ac.printed))
         {
 
-            string activitySeconds = InSecs(activity.startTime, activity.endTime);
+            string activitySeconds = InSecs(entry.startTime, entry.endTime);
 
-            log += altCode + activity.activity.method + separator + activity.activity.url + separator 
-                + activity.activity.retriesAttempted + separator
-                + activity.startTime + separator + activity.endTime + separator + activitySeconds + '\n';
+            log += altCode + entry.activity.method + separator + entry.activity.url + separator 
+                + entry.activity.retriesAttempted + separator
+                + entry.startTime + separator + entry.endTime + separator + activitySeconds + '\n';
 
-            activity.printed = true;
+            entry.printed = true;
         }
 
         // With no logged request there is no span to total, so the log stays empty.

@@ -312,8 +312,8 @@ public class ByteArraySerializer {
 		return idx;
 	}
 	
-	static int DeserializeList(object toBeSerialized, FieldInfo listField, byte[] arr, int idx) {
-		IList list = (IList)listField.GetValue(toBeSerialized);
+	static int DeserializeList(object result, FieldInfo listField, byte[] arr, int idx) {
+		IList list = (IList)listField.GetValue(result);
 		short itemCount = BitConverter.ToInt16(arr, idx); //first is the amount of items
 		idx += 2;
 		//every item takes at least one byte, so the count can't exceed the remaining data

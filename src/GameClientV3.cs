@@ -438,16 +438,16 @@ public class GameClientV3 : IGameClient {
 	public void UpdateNames(OpponentInfoDTO dto) {
 		// The host writes its own name to player 0 and the opponent to player 1; the joining side
 		// does the reverse.
-		int msgIndex = 1, clsnIndex = 0;
+		int myIndex = 1, opponentIndex = 0;
 		if (isHost) {
-			msgIndex = 0;
-			clsnIndex = 1;
+			myIndex = 0;
+			opponentIndex = 1;
 		}
 		WELTADORServer serv = WELTADORServer.Instance;
 		string myName = (serv.userInfo != null ? serv.userInfo.Nickname : "Player #1");
 		string opName = (dto != null ? dto.OpponentNickname : "Player #2");
-		ruleMachine.GetPlayer(msgIndex).name = myName;
-		ruleMachine.GetPlayer(clsnIndex).name = opName;
+		ruleMachine.GetPlayer(myIndex).name = myName;
+		ruleMachine.GetPlayer(opponentIndex).name = opName;
 
 		PlayerNameSetter[] nameSetters = FindObjectsOfType<PlayerNameSetter>();
 		for (int i = 0; i < nameSetters.Length; i++) {

@@ -139,9 +139,9 @@ public class GameOverPopup : PopupScreen {
   }
 
   private static void DisableAll<T>(GameObject go) where T : Behaviour {
-    T[] imgs = go.GetComponentsInChildren<T>();
-    for (int j = 0; j < imgs.Length; j++) {
-      imgs[j].enabled = false;
+    T[] components = go.GetComponentsInChildren<T>();
+    for (int j = 0; j < components.Length; j++) {
+      components[j].enabled = false;
     }
   }
 

@@ -125,14 +125,14 @@ public class MatchConnector : MonoBehaviour {
     /// Returns true when the byte is NetworkError.Ok; otherwise logs the error with the given
     /// prefix.
     /// </summary>
-    public static bool CheckErrors(byte b, string errorAppend, string okMessage = null) {
+    public static bool CheckErrors(byte b, string errorPrefix, string okMessage = null) {
         NetworkError myError = (NetworkError)b;
         if (myError == NetworkError.Ok) {
             if (okMessage != null)
                 Debug.Log(okMessage);
             return true;
         }
-        Debug.Log(errorAppend + myError);
+        Debug.Log(errorPrefix + myError);
 
         return false;
     }

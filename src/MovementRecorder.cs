@@ -52,7 +52,7 @@ public class MovementRecorder : MonoBehaviour
 
         ballRows = FindObjectsOfType<BallRowPositioner>();
 
-        var backgroundRenderer = FindObjectOfType<BallMovementListener>().gameObject;
+        var ballsListener = FindObjectOfType<BallMovementListener>().gameObject;
 
         recordStorage = FindObjectOfType<TurnRecordStorage>();
         fullTurnRecord = recordStorage.Latest();
@@ -62,8 +62,8 @@ public class MovementRecorder : MonoBehaviour
         gameState = IngameScene.gameState;
 
         ruleMachine = FindObjectOfType<RuleMachine>();
-        var rig2ds = backgroundRenderer.GetComponentsInChildren<Rigidbody2D>();
-        var ballVelocityChangerListeners = backgroundRenderer.GetComponentsInChildren<BallVelocityChangerListener>();
+        var rig2ds = ballsListener.GetComponentsInChildren<Rigidbody2D>();
+        var ballVelocityChangerListeners = ballsListener.GetComponentsInChildren<BallVelocityChangerListener>();
 
         // ensure sorted order between rigidbodies and velocitylisteners
 
@@ -308,12 +308,12 @@ public class MovementRecorder : MonoBehaviour
         var oldByteLength = 10 * frameCounter;
         Debug.Log(collisions + " collisions vs " + frameCounter + " frames, " + newByteLength + " vs " + oldByteLength + " bytes (" + newByteLength / (float)oldByteLength + ")");
 
-        var obsoleteBytes = 0;
+        var obsoleteRecords = 0;
         foreach (PocketingRecord pocketRec in fullTurnRecord.pocketed)
         {
-            obsoleteBytes += fullTurnRecord.records.First(r => r.ballIdx == pocketRec.ballIdx).records.Count(r => r.frame > pocketRec.frame);
+            obsoleteRecords += fullTurnRecord.records.First(r => r.ballIdx == pocketRec.ballIdx).records.Count(r => r.frame > pocketRec.frame);
         }
-        var saving2ByteSize = 10 * obsoleteBytes;
+        var saving2ByteSize = 10 * obsoleteRecords;
 
         Debug.Log("By skipping collision data in pockets we could save further " + saving2ByteSize + " bytes (" + saving2ByteSize / (float)newByteLength + ")");
 
@@ -480,11 +480,11 @@ public class MovementRecorder : MonoBehaviour
                     if ((framesSinceLast - 1) > maxFramesBetweenRecords)
                     {
                         // genuine check if there were no records during the last secs
-                        var transform1 = go.transform.position;
-                        table.ToTableSpace(ref transform1);
+                        var currentPos = go.transform.position;
+                        table.ToTableSpace(ref currentPos);
                         // A ball that has not moved since its last record is not recorded again,
                         // so resting balls add no records however long the shot runs.
-                        if (transform1.x != last.pos.x || transform1.y != last.pos.y)
+                        if (currentPos.x != last.pos.x || currentPos.y != last.pos.y)
                         {
                             shouldBeRecorded = true;
                             recordingsBetweenPoints++;

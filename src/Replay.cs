@@ -25,7 +25,7 @@ public class Replay : MonoBehaviour {
 	private short frameCounter;
 	private BallLink[] balls;
 	private RuleMachine ruleMachine;
-	private int backgroundLayer;
+	private int pocketedLayer;
 
 	/// <summary>
 	/// While slow-down is active and the button is up, only one Update in every eleven advances the
@@ -68,7 +68,7 @@ public class Replay : MonoBehaviour {
 
 		// Pocketed balls are moved onto this layer so they drop behind the table and out of
 		// physics with balls still in play.
-		backgroundLayer = LayerMask.NameToLayer("Pocketed");
+		pocketedLayer = LayerMask.NameToLayer("Pocketed");
 		currentIndex = 0;
 
 		GameObject ballLinkingObject = FindObjectOfType<BallMovementListener>().gameObject;
@@ -260,8 +260,8 @@ public class Replay : MonoBehaviour {
 			localLine.SetColors(col,col);
 
 			int i = 0;
-			foreach (var pos in ring.records) {
-				Vector2 localPos = pos.pos;
+			foreach (var record in ring.records) {
+				Vector2 localPos = record.pos;
 				table.ToWorld(ref localPos);
                 RenderCircleAt(localLine, localPos.x, localPos.y, i++);
 			}
@@ -308,12 +308,12 @@ public class Replay : MonoBehaviour {
 	}
 		
 
-	private void RenderCircleAt(LineRenderer l, float xCenter, float yCenter, int ballIndex) {
+	private void RenderCircleAt(LineRenderer l, float xCenter, float yCenter, int circleIndex) {
 		const float z = 0f;
         float x, y;
 		float degree = 20f;
 
-        int offset = ballIndex * (segments+1);
+        int offset = circleIndex * (segments+1);
 
         for (int i = 0; i < (segments+1); i++) {
             x = xCenter + (Mathf.Sin(Mathf.Deg2Rad * degree) * radius);
@@ -375,9 +375,9 @@ public class Replay : MonoBehaviour {
 		// handled once.
 		while (notYetPocketedInd < pocketed.Count && pocketed[notYetPocketedInd].frame <= frameCounter) {
 			int ballInd = current.pocketed[notYetPocketedInd].ballIdx;
-			balls [ballInd].SetLayerGraphics (backgroundLayer);
+			balls [ballInd].SetLayerGraphics (pocketedLayer);
 			if (ballInd != 0) {//cue ball is not in CueBall layer
-				balls [ballInd].SetLayerPhysics (backgroundLayer);
+				balls [ballInd].SetLayerPhysics (pocketedLayer);
 			}
 			gameState.BallPocketedGraphics(balls [ballInd]);
 			this.audioPocket.Play (1f);

@@ -37,11 +37,11 @@ public class ReplayLoop : MonoBehaviour {
         };
 
         gameState.OnGameStarted += delegate() {
-			MatchStartInfoDTO replyV2 = WELTADORServer.Instance.startInfo;
-            if (replyV2 != null) {
+			MatchStartInfoDTO startInfo = WELTADORServer.Instance.startInfo;
+            if (startInfo != null) {
 				// Player index 0 is the server side and 1 the client, matching
 				// TurnOutcome.ServerWon.
-				myPlayerIndex = replyV2.IsServer ? 0 : 1;
+				myPlayerIndex = startInfo.IsServer ? 0 : 1;
             } else {
                 myPlayerIndex = 0;
             }

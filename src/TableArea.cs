@@ -8,21 +8,21 @@ public class TableArea : MonoBehaviour {
     Rect tableArea;
 
     void Start () {
-        Vector3[] screenSpaceCorners = new Vector3[4];
-        for (int c = 0; c < screenSpaceCorners.Length; ++c) {
-            screenSpaceCorners[c] = new Vector3();
+        Vector3[] worldCorners = new Vector3[4];
+        for (int c = 0; c < worldCorners.Length; ++c) {
+            worldCorners[c] = new Vector3();
         }
 
         RectTransform rt = GetComponent<RectTransform>();
         // Corners come back as bottom-left, top-left, top-right, bottom-right, so 0 and 2 give
         // width and 0 and 1 give height.
-        rt.GetWorldCorners(screenSpaceCorners);
+        rt.GetWorldCorners(worldCorners);
 
-        float left = screenSpaceCorners[0].x;
-        float down = screenSpaceCorners[0].y;
+        float left = worldCorners[0].x;
+        float down = worldCorners[0].y;
 
-        float width = screenSpaceCorners[2].x - screenSpaceCorners[0].x;
-        float height = screenSpaceCorners[1].y - screenSpaceCorners[0].y;
+        float width = worldCorners[2].x - worldCorners[0].x;
+        float height = worldCorners[1].y - worldCorners[0].y;
 
         tableArea = new Rect(left, down, width, height);
     }

@@ -26,7 +26,7 @@ public class TurnRecordStorage : MonoBehaviour {
 			newRecord.ServerAccepted = true;
 		}
 
-		FullTurnRecord lastAccepted = GetLast();
+		FullTurnRecord lastAccepted = GetLastAccepted();
 		if (lastAccepted != null) {
 			newRecord.CopyFromLastRecord(lastAccepted);
 		}
@@ -34,7 +34,7 @@ public class TurnRecordStorage : MonoBehaviour {
 		return newRecord;
 	}
 
-	private FullTurnRecord GetLast () {
+	private FullTurnRecord GetLastAccepted () {
 		return records.LastOrDefault (rec=>rec.ServerAccepted);
 	}
 
