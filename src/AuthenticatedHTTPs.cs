@@ -126,7 +126,7 @@ class AuthenticatedHTTPs : MonoBehaviour {
     }
 
     /// <summary>
-    /// Useful for e.g. caching which is done by BetHTTP automatically
+    /// Useful for e.g. caching which is done by BestHTTP automatically
     /// </summary>
     public IEnumerator Get(string url, double timeoutSeconds = 300)
     {

@@ -76,7 +76,7 @@ public class ByteArraySerializer {
 				destIdx = SerializeFloat(val.z, resultArr, destIdx);
 			}
 			else if(fInfo.FieldType == typeof(Vector2)) {
-				Vector3 val = (Vector2)fInfo.GetValue(toBeSerialized);
+				Vector2 val = (Vector2)fInfo.GetValue(toBeSerialized);
 				destIdx = SerializeFloat(val.x, resultArr, destIdx);
 				destIdx = SerializeFloat(val.y, resultArr, destIdx);
 			}
@@ -303,8 +303,7 @@ public class ByteArraySerializer {
 			}
 			//serializable structs
 			else if(fInfo.FieldType.IsClassExt()) {
-				object var_value = fInfo.GetValue(result);
-				idx = Deserialize(var_value, arr, idx);
+				idx = Deserialize(fInfo.GetValue(result), arr, idx);
 			}
 			else
 				throw new ArgumentException("No handler for type "+fInfo.FieldType);

@@ -390,8 +390,7 @@ public class GameClientV3 : IGameClient {
 			return;
 		}
 		if (cueballPos != null) {
-			Vector3 t = cueballPos.Value;
-			Vector2 c = t;
+			Vector2 c = cueballPos.Value;
 			table.ToWorld(ref c);
 			cueBall.transform.position = c;
 		}

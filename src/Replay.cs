@@ -503,7 +503,7 @@ public class Replay : MonoBehaviour {
 	}
 
 	private void TurnOutcomeCommon() {
-		TurnOutcome outcome = (this.current).outcome;
+		TurnOutcome outcome = current.outcome;
 		Debug.Log("TurnOutcome "+(currentIndex+1)+" "+outcome.Timeout);
 		// A finished game skips all other outcome effects, including ball in hand.
 		if (outcome.GameEnded()) {

@@ -83,7 +83,7 @@ public class RuleMachine : MonoBehaviour
     {
         timeoutHappened = false;
         ballStats = FindObjectOfType<BallStats>();
-        ballRadius = GameObject.FindGameObjectWithTag("CueBall").GetComponent<BallRadius>().GetRadius(); ;
+        ballRadius = GameObject.FindGameObjectWithTag("CueBall").GetComponent<BallRadius>().GetRadius();
 
         gameState = IngameScene.gameState;
         ballsPocketedThisTurn = new List<BallLink>(14);
